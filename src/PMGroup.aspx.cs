@@ -330,7 +330,7 @@ namespace quaroLix.PM.Admin
 			//Show PageTotal
 			try
 			{
-				if (dgdQuery.Items.Count==0) return ;
+				if (dgdQuery.Items.Count==0 || dgdQuery.Controls.Count==0) return ;
 				TableRow oPagerRow =new TableRow();              
 				int iItemCount = ((Table)dgdQuery.Controls[0]).Rows.Count -1;
 				if(iItemCount > 0)

@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using quaroLix.CommonUtility;
 using WipReference;
 
 namespace quaroLix.PM.Admin

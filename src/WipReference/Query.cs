@@ -1,0 +1,116 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using System.Text.RegularExpressions;
+
+namespace WipReference
+{
+	/// <summary>The stored procedures the pages ask for a key or the server time.</summary>
+	public enum STORE_PROC
+	{
+		CI_GETSID, GET_SID, GetSid, OID_PROC, PKSEQUENCE_NextSeq, SEQGEN, SID, SP_sysGetSID, STORE_SID, SYSMESTABLEREF,
+		CI_GETTIMESTAMP, DATETIME, GET_DATETIME, GetSysDate, NOW_PROC, PKCommon_GetNewGMTime, SP_sysDate,
+		STORE_PROC_CFG, STORE_TIME, SYSDATE, SYSDATETIME, UTCNOW
+	}
+
+	/// <summary>Queries of the MES database: data, messages, keys, time, rights and class data.</summary>
+	public class Query : Transaction
+	{
+		/// <summary>The rows of sql as a writable view; null when no row came back.</summary>
+		public DataView DoQuery(string sql)
+		{
+			return DoQuery(sql, new object[0]);
+		}
+
+		/// <summary>The same, with parameters given as name, value, name, value...</summary>
+		public DataView DoQuery(string sql, params object[] nameValues)
+		{
+			DataTable table = new DataTable();
+			using (DbConnection conn = Open())
+			{
+				DbDataAdapter adapter = Factory.CreateDataAdapter();
+				adapter.SelectCommand = Command(conn, null, sql, nameValues);
+				adapter.Fill(table);
+			}
+			if (table.Rows.Count == 0) return null;
+			table.PrimaryKey = null;
+			foreach (DataColumn column in table.Columns)
+			{
+				column.ReadOnly = false;
+				column.AllowDBNull = true;
+				column.Unique = false;
+				column.AutoIncrement = false;
+			}
+			return table.DefaultView;
+		}
+
+		private object Scalar(string sql, params object[] nameValues)
+		{
+			using (DbConnection conn = Open())
+				return Command(conn, null, sql, nameValues).ExecuteScalar();
+		}
+
+		/// <summary>The text of a message with {0}, {1}... filled; a placeholder without an argument is left empty.</summary>
+		public string GetMessageString(string id, params string[] args)
+		{
+			object text = Scalar("SELECT MESSAGE FROM MES_SYS_MESSAGE WHERE MESSAGEID = @id", "@id", id);
+			if (text == null || text == DBNull.Value) return id;
+			return Regex.Replace(text.ToString(), @"\{(\d+)\}", delegate(Match m)
+			{
+				int i = int.Parse(m.Groups[1].Value);
+				return args != null && i < args.Length ? args[i] : "";
+			});
+		}
+
+		/// <summary>A new unique key for the key kinds; the server time as yyyy/MM/dd HH:mm:ss for the others.</summary>
+		public string GetStoreProc(STORE_PROC proc)
+		{
+			if (proc <= STORE_PROC.SYSMESTABLEREF)
+				return Guid.NewGuid().ToString("N").ToUpper();
+			bool utc = proc == STORE_PROC.UTCNOW || proc == STORE_PROC.PKCommon_GetNewGMTime;
+			object now = Scalar(utc ? "SELECT GETUTCDATE()" : "SELECT GETDATE()");
+			return Convert.ToDateTime(now).ToString("yyyy/MM/dd HH:mm:ss");
+		}
+
+		/// <summary>True when a group of the user holds the Function right fun.</summary>
+		public bool ChkSysUserRight(string user, string fun)
+		{
+			return Scalar("SELECT COUNT(*) FROM MES_SEC_GRP_USER C, MES_SEC_GRP_RIGHT D, MES_SEC_RIGHT A" +
+				" WHERE C.SEC_USER_PRFL_SID = @user AND C.SEC_GRP_SID = D.SEC_GRP_SID" +
+				" AND D.SEC_RIGHT_SID = A.SEC_RIGHT_SID AND A.CLASS = 'Function' AND A.GROUPRIGHTS = @fun",
+				"@user", user, "@fun", fun).ToString() != "0";
+		}
+
+		/// <summary>The value of item in class; null when absent.</summary>
+		public string GetClassData(string className, string item)
+		{
+			object value = Scalar("SELECT VALUE FROM MES_SYS_CLASS_DATA WHERE CLASS = @class AND ITEM = @item", "@class", className, "@item", item);
+			return value == null || value == DBNull.Value ? null : value.ToString();
+		}
+
+		/// <summary>The items of class, column ITEM.</summary>
+		public DataView GetClassItem(string className)
+		{
+			return DoQuery("SELECT ITEM FROM MES_SYS_CLASS_DATA WHERE CLASS = @class ORDER BY ITEM", "@class", className);
+		}
+
+		/// <summary>The value for a quoted SQL literal: ' doubled.</summary>
+		public static string SqlValue(string value)
+		{
+			return value == null ? "" : value.Replace("'", "''");
+		}
+
+		/// <summary>The value for a quoted JavaScript string.</summary>
+		public static string ScriptValue(string value)
+		{
+			if (value == null) return "";
+			return value.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n");
+		}
+
+		/// <summary>The next tag: tag + 1 (an empty tag counts as 0).</summary>
+		public static string IncreaseTag(string tag)
+		{
+			return tag == null || tag.Trim() == "" ? "1" : (Convert.ToInt64(Convert.ToDecimal(tag)) + 1).ToString();
+		}
+	}
+}
