@@ -77,6 +77,8 @@ namespace quaroLix.PM.Admin
 			  if(Convert.ToInt32(Session["PMItemCurrPage"].ToString())<dgdQuery.PageCount)
 			        dgdQuery.CurrentPageIndex=Convert.ToInt32(Session["PMItemCurrPage"].ToString());
 			  else dgdQuery.CurrentPageIndex=dgdQuery.PageCount-1;
+			// The first load bound page 0 before the remembered page was set, so it is bound again.
+			if(!IsPostBack) dgdQuery.DataBind();
 		  }
 		  catch (Exception ce)
 		  {
@@ -331,7 +333,7 @@ namespace quaroLix.PM.Admin
 		{
 			try
 			{
-				if (dgdQuery.Items.Count==0)  return;
+				if (dgdQuery.Items.Count==0 || dgdQuery.Controls.Count==0)  return;
 				TableRow  oRow=new TableRow();
 				// The last row of the grid's table is the pager row. The page total is appended to
 				// its first cell.

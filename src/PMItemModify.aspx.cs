@@ -33,7 +33,7 @@ namespace quaroLix.PM.Admin {
 		protected System.Web.UI.WebControls.Label lblActiveFlag;
 		protected System.Web.UI.WebControls.TextBox ttbActiveFlag;
 		protected System.Web.UI.WebControls.TextBox ttbTag;
-		private quaroLix.WipReference.Query oSysQuery;
+		private WipReference.Query oSysQuery;
 		private quaroLix.Resource.Customize oUI;
 		protected string sql;
 		protected string DelConfirmStr = "";
@@ -152,7 +152,7 @@ namespace quaroLix.PM.Admin {
 					// next save sends the stored value.
 					oSysQuery.DoTransaction(ttbTag.Text,"MES_PM_ITEM","PM_ITEM_SID",sSID,sSqlTemp);
 					lblStatus.Text = oSysQuery.GetMessageString("INF-00002","");
-					this.ttbTag.Text = quaroLix.WipReference.Query.IncreaseTag(this.ttbTag.Text);
+					this.ttbTag.Text = WipReference.Query.IncreaseTag(this.ttbTag.Text);
 				}
 				this.btnAdd.Enabled =true;				
 			}
@@ -271,7 +271,7 @@ namespace quaroLix.PM.Admin {
 		private void ShowItemInfo() 
 		{
 			sql = "SELECT * FROM MES_PM_ITEM "+
-				" WHERE PM_ITEM_SID ='" + quaroLix.WipReference.Query.SqlValue(Convert.ToString(Session["PMItemKey"])) + "'" ;
+				" WHERE PM_ITEM_SID ='" + WipReference.Query.SqlValue(Convert.ToString(Session["PMItemKey"])) + "'" ;
 
 			dvQuery = oSysQuery.DoQuery(sql) ;
 			// STATUS is also applied further down, where anything other than "Disable" counts as
@@ -346,7 +346,7 @@ namespace quaroLix.PM.Admin {
 		{
 
 			sSID = Session["PMItemKey"].ToString();
-			string StoreTime =oSysQuery.GetStoreProc(quaroLix.WipReference.STORE_PROC.NOW_PROC); 
+			string StoreTime =oSysQuery.GetStoreProc(WipReference.STORE_PROC.NOW_PROC); 
 			quaroLix.Data.Schema.PmItemRec oMesItem =new quaroLix.Data.Schema.PmItemRec(sSID,oSysQuery);
 			oMesItem["DISPLAYMSG"]=ttbDisplayMsg.Text;
 			oMesItem["SAMPLESIZE"]=ttbSampleSize.Text;
@@ -374,7 +374,7 @@ namespace quaroLix.PM.Admin {
 
 			// The tag is stored as IncreaseTag of the loaded tag, and btnSave_Click applies the
 			// same step to ttbTag after the transaction so that the page and the row stay in step.
-			oMesItem["TAG"]=quaroLix.WipReference.Query.IncreaseTag(this.ttbTag.Text);
+			oMesItem["TAG"]=WipReference.Query.IncreaseTag(this.ttbTag.Text);
 			string[] strTemp=oMesItem.GetUpdateSqls(User.Identity.Name,StoreTime);
 			SqlLst.AddRange(strTemp);
 		}
@@ -385,16 +385,16 @@ namespace quaroLix.PM.Admin {
 			{
 				//驗證是否已存在系統||
 				sql = "SELECT 1 FROM MES_PM_ITEM "+
-					" WHERE  ITEMNAME = N'"+ quaroLix.WipReference.Query.SqlValue(ttbItemName.Text)+"'" ;
+					" WHERE  ITEMNAME = N'"+ WipReference.Query.SqlValue(ttbItemName.Text)+"'" ;
 				dvQuery = oSysQuery.DoQuery(sql) ;
 				// Any non-null result is taken as "name already exists", so this relies on DoQuery
 				// returning null when no row matches.
 				if (dvQuery != null ) 
 					throw new Exception(oSysQuery.GetMessageString("ERR-00001",ttbItemName.Text));			
-				quaroLix.WipReference.DbInsert dvInsert = new quaroLix.WipReference.DbInsert("MES_PM_ITEM");
+				WipReference.DbInsert dvInsert = new WipReference.DbInsert("MES_PM_ITEM");
 				// The new key comes from the OID procedure and is kept in sSID so that
 				// btnSave_Click can store it in session once the insert has run.
-				sSID = oSysQuery.GetStoreProc(quaroLix.WipReference.STORE_PROC.OID_PROC);
+				sSID = oSysQuery.GetStoreProc(WipReference.STORE_PROC.OID_PROC);
 				dvInsert.Values("PM_ITEM_SID",sSID ) ;
 				dvInsert.Values("ITEMNAME", ttbItemName.Text);	
 				dvInsert.Values("SAMPLESIZE", ttbSampleSize.Text);	
@@ -419,7 +419,7 @@ namespace quaroLix.PM.Admin {
 				dvInsert.Values("DESCR", ttbDescription.Text);	
 				dvInsert.Values("DISPLAYMSG", this.ttbDisplayMsg.Text);	
 				dvInsert.Values("USERID",User.Identity.Name);		
-				dvInsert.Values("UPDATETIME",oSysQuery.GetStoreProc(quaroLix.WipReference.STORE_PROC.NOW_PROC)); 			
+				dvInsert.Values("UPDATETIME",oSysQuery.GetStoreProc(WipReference.STORE_PROC.NOW_PROC)); 			
 				// A new row starts at tag "1", and ttbTag is set to match so that a later update
 				// sends the same value.
 				dvInsert.Values("TAG","1"); 			

@@ -781,7 +781,7 @@ namespace quaroLix.PM.Admin
 		{
 			try
 			{
-				if(dgdQuery.Items.Count==0) return;
+				if(dgdQuery.Items.Count==0 || dgdQuery.Controls.Count==0) return;
 				TableRow aRow=new TableRow();
 				// The pager is taken to be the last row of the grid's inner table. The page count
 				// is written into its first cell.

@@ -78,6 +78,12 @@ namespace PM.Tests
 			return Post(all);
 		}
 
+		/// <summary>Follows the grid's pager link to a page.</summary>
+		public string Pager(string page)
+		{
+			return PostBack(Regex.Match(Page, @"__doPostBack\(&#39;(dgdQuery\$ctl\d+\$ctl\d+)&#39;,&#39;&#39;\)""[^>]*>" + page + "<").Groups[1].Value);
+		}
+
 		static string Attr(string tag, string name)
 		{
 			Match m = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"", RegexOptions.IgnoreCase);

@@ -42,12 +42,12 @@ namespace PM.Tests
 		public void AddGroupWithItemsThenEditVersion()
 		{
 			Browser b = Add("GMADD", "GM-A", "GM-B");
-			Assert.Equal("Added GMADD.", b.Text("lblStatus"));
+			Assert.Equal("Added successfully. GMADD", b.Text("lblStatus"));
 			Assert.Equal("1 NONACTIVE NO 2", Versions("GMADD"));
 			Assert.Equal("Draft", Status(b));
 			b.Post(new Dictionary<string, string> { { "ltbAssignedItem", "GM-B" }, { "btnUnAssign", "x" } });
 			b.Post(new Dictionary<string, string> { { "ttbDescr", "changed" }, { "btnSave", "x" } });
-			Assert.Equal("Updated Group Name:GMADD-Version:1.", b.Text("lblStatus"));
+			Assert.Equal("Updated successfully. Group Name:GMADD-Version:1", b.Text("lblStatus"));
 			Assert.Equal("1 NONACTIVE NO 1", Versions("GMADD"));
 			Assert.Equal("changed\t2", Browser.Sql("SELECT DESCR, TAG FROM MES_PM_ITEMGROUP_VER WHERE ITEMGROUPNAME = 'GMADD'"));
 		}
@@ -76,7 +76,7 @@ namespace PM.Tests
 		{
 			Browser b = Add("GMVER", "GM-A", "GM-B");
 			b.Post(new Dictionary<string, string> { { "hfdAddVerFlag", "true" }, { "hfdAddVerRouteAttrFlag", "true" }, { "btnAddVer", "x" } });
-			Assert.Equal("Added Group Name:GMVER-Version:2.", b.Text("lblStatus"));
+			Assert.Equal("Added successfully. Group Name:GMVER-Version:2", b.Text("lblStatus"));
 			b.Post(new Dictionary<string, string> { { "hfdAddVerFlag", "true" }, { "hfdAddVerRouteAttrFlag", "false" }, { "btnAddVer", "x" } });
 			Assert.Equal("1 NONACTIVE NO 2\n2 NONACTIVE NO 2\n3 NONACTIVE NO 0", Versions("GMVER"));
 			Assert.Equal("3", Browser.Sql("SELECT CURRENTVERSION FROM MES_PM_ITEMGROUP WHERE GROUPNAME = 'GMVER'"));
@@ -96,7 +96,7 @@ namespace PM.Tests
 			b.Click("btnDelete");
 			Assert.Equal("The active version cannot be deleted.", b.Text("lblStatus"));
 			b.Click("btnOnLine");
-			Assert.Equal("Set off line: Group Name:GMACT-Version:1.", b.Text("lblStatus"));
+			Assert.Equal("Set off line. Group Name:GMACT-Version:1", b.Text("lblStatus"));
 			Assert.Equal("0", Browser.Sql("SELECT ACTIVEVERSION FROM MES_PM_ITEMGROUP WHERE GROUPNAME = 'GMACT'"));
 			b.Click("btnSetActive");
 			Assert.Equal("Disabled", Status(b));

@@ -60,8 +60,7 @@ namespace PM.Tests
 			Assert.DoesNotContain("LISTHX", b.Page);
 			Assert.DoesNotContain("LISTG11", b.Page);
 			Assert.Contains("Total : 2 Page(s)", b.Page);
-			string pager = System.Text.RegularExpressions.Regex.Match(b.Page, @"__doPostBack\(&#39;(dgdQuery\$ctl\d+\$ctl\d+)&#39;,&#39;&#39;\)"">2<").Groups[1].Value;
-			b.PostBack(pager);
+			b.Pager("2");
 			Assert.Contains("LISTG11", b.Page);
 			Assert.DoesNotContain("LISTG00", b.Page);
 		}

@@ -18,6 +18,7 @@ namespace quaroLix.Resource
 		public Customize(string baseName, Assembly assembly, object culture)
 		{
 			resource = new ResourceManager(baseName, assembly);
+			resource.IgnoreCase = true;
 			this.culture = culture == null ? CultureInfo.CurrentUICulture : new CultureInfo(culture.ToString());
 		}
 
