@@ -9,9 +9,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
 using WipReference;
-using WingGridProc;
-using quaroLix.HtmlSource;
-using quaroLix.Supplier;
+using quaroLix.Utility.web.FRE;
 using quaroLix.Resource;
 
 namespace quaroLix.PM.Admin

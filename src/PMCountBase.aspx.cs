@@ -10,7 +10,7 @@ using quaroLix.Data;
 
 namespace quaroLix.PM.Admin
 {
-	public class PMCountBase : quaroLix.FREWebClass.FREGridDataPage
+	public class PMCountBase : quaroLix.Utility.web.FRE.FREGridDataPage
 	{
 		protected Label lblStatus;
 
@@ -964,17 +964,10 @@ namespace quaroLix.PM.Admin
 			try
 			{
 				DropDownList ddlModule = (DropDownList)sender;
-				Control ctrl = (Control)ddlModule;
-				string controlIDFull = ctrl.UniqueID;				
-				string[] names = controlIDFull.Split(':');
-				// The row index is read from the control's UniqueID: split on ':', strip "_ctl"
-				// from the second part, subtract 3. For example, "dgdQuery:_ctl5:x" gives item 2.
-				// This holds only while the grid's child controls are named in that pattern and
-				// numbered from that offset.
-				int DataGridItemIndex = Convert.ToInt32(names[1].Replace("_ctl","")) - 3;
+				// The row is the grid item that holds the list, its naming container.
 				// Only the alarm type list in the same row is rebound, so changing the module in
 				// one row leaves the other rows as they are.
-				DropDownList ddlAlarm_Type = (DropDownList)dgdQuery.Items[DataGridItemIndex].Cells[6].Controls[1];
+				DropDownList ddlAlarm_Type = (DropDownList)((DataGridItem)ddlModule.NamingContainer).Cells[6].Controls[1];
 				BindingDataSourceToAlmType(ddlModule,ddlAlarm_Type);
 			}
 			catch(Exception Exp)
