@@ -11,6 +11,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using WipReference;
 using quaroLix.Resource;
+using quaroLix.Utility.web.FRE;
 
 namespace quaroLix.PM.Admin
 {
@@ -151,7 +152,7 @@ namespace quaroLix.PM.Admin
 				switch(ddlResourceType.SelectedItem.Value.ToUpper())
 				{
 					case "EQPGROUP":		// Eqp Group
-						dvTemp = Query.GetEqpAllEqpGrou();
+						dvTemp = Query.GetEqpAllGroup();
 						if (dvTemp != null) 
 						{
 							dvTemp.Sort = "GROUPNAME";
@@ -442,7 +443,7 @@ namespace quaroLix.PM.Admin
 				// yyyy/MM/dd text.
 				if (Query.DbType == DBTYPE.ORACLE)
 					sql = "SELECT TO_CHAR(SYSDATE+" + ttbQueryPeriod.Text.Trim() + ",'YYYY/MM/DD') MAXDAY FROM DUAL ";
-				else if (Query.DbType == DBTYPE.SQL_SERVER)
+				else if (Query.DbType == DBTYPE.MSSQL)
 					sql = "SELECT CONVERT(VARCHAR(30),GETDATE()+" + ttbQueryPeriod.Text.Trim() + ",111) MAXDAY ";
 				DataView dvDate = Query.DoQuery(sql);
 				DateTime maxDate = Convert.ToDateTime(dvDate[0]["MAXDAY"].ToString());

@@ -5,8 +5,7 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
-using quaroLix.HBM.BaseUI;
-using quaroLix.HBM.BaseForm;
+using quaroLix.Utility.web.FRE;
 using quaroLix.Resource;
 
 using WipReference;
@@ -869,6 +868,8 @@ namespace quaroLix.PM.Admin
 						r2["USERID"] = User.Identity.Name;
 						r2["UPDATETIME"] = Query.GetStoreProc(STORE_PROC.UTCNOW);
 					sqllist.Add(r2.GetUpdateSql("MES_PM_SETUP","PM_SETUP_SID='" + Query.SqlValue(dvQuery[e.Item.DataSetIndex]["PM_SETUP_SID"].ToString()) + "'"));
+					// The rebuilt plans below belong to this setup.
+					r2["PM_SETUP_SID"] = dvQuery[e.Item.DataSetIndex]["PM_SETUP_SID"].ToString();
 
 					// The stored row is read before the update runs, so the history holds the
 					// values being replaced.
@@ -911,8 +912,7 @@ namespace quaroLix.PM.Admin
 				// The grid row is refreshed from the saved values and display texts without
 				// requerying. MOD becomes "U", so it is treated as saved from now on.
 				dvQuery[e.Item.DataSetIndex].BeginEdit();
-				// An edit does not set PM_SETUP_SID in r2, so the row keeps its existing key. A
-				// new row takes the generated key.
+				// A new row takes the generated key; an edited row keeps its own.
 				dvQuery[e.Item.DataSetIndex]["PM_SETUP_SID"]		= r2["PM_SETUP_SID"] != null ? ((string)r2["PM_SETUP_SID"]).ToString() : dvQuery[e.Item.DataSetIndex]["PM_SETUP_SID"];
 				dvQuery[e.Item.DataSetIndex]["PMTYPE"]				= ((string)r2["PMType"]).ToString();
 				dvQuery[e.Item.DataSetIndex]["RESOURCETYPE"]		= ((string)r2["ResourceType"]).ToString();

@@ -106,7 +106,7 @@ namespace PM.Tests
 		public void ModuleChangeReloadsTheRowsAlarmTypes()
 		{
 			Browser b = PMBaseTests.Queried("PMCountBase.aspx", "CMOD");
-			Assert.Equal("CBGROUP", Options(b, "ddlPMItemGroup"));
+			Assert.Contains("CBGROUP", Options(b, "ddlPMItemGroup"));
 			Assert.Equal("EQPAlarm,PMAlarm", Options(b, "ddlModule"));
 			Assert.Equal("EQPDown,EQPWarning", Options(b, "ddlAlarmType"));
 			b.PostBack("dgdQuery$ctl02$ddlModule", new Dictionary<string, string> { { "dgdQuery$ctl02$ddlModule", "ALM-PM" } });

@@ -36,13 +36,19 @@ namespace WipReference
 
 		public string GetUpdateSql(string table, string keyField, string keyValue)
 		{
+			return GetUpdateSql(table, keyField + " = " + Literal(keyValue));
+		}
+
+		/// <summary>The UPDATE of the rows that the condition where selects.</summary>
+		public string GetUpdateSql(string table, string where)
+		{
 			StringBuilder sets = new StringBuilder();
 			foreach (System.Collections.DictionaryEntry field in fields)
 			{
 				if (sets.Length > 0) sets.Append(",");
 				sets.Append(field.Key).Append(" = ").Append(Literal(field.Value));
 			}
-			return "UPDATE " + table + " SET " + sets + " WHERE " + keyField + " = " + Literal(keyValue);
+			return "UPDATE " + table + " SET " + sets + " WHERE " + where;
 		}
 	}
 

@@ -94,6 +94,38 @@ namespace WipReference
 			return DoQuery("SELECT ITEM FROM MES_SYS_CLASS_DATA WHERE CLASS = @class ORDER BY ITEM", "@class", className);
 		}
 
+		/// <summary>Every equipment: EQP_EQP_SID, EQUIPMENT.</summary>
+		public DataView GetEqpAllEquip()
+		{
+			return DoQuery("SELECT EQP_EQP_SID, EQUIPMENT FROM MES_EQP_EQP ORDER BY EQUIPMENT");
+		}
+
+		/// <summary>Every equipment group: EQP_GROUP_SID, GROUPNAME.</summary>
+		public DataView GetEqpAllGroup()
+		{
+			return DoQuery("SELECT EQP_GROUP_SID, GROUPNAME FROM MES_EQP_GROUP ORDER BY GROUPNAME");
+		}
+
+		/// <summary>Every equipment type: EQP_TYPE_SID, TYPE.</summary>
+		public DataView GetEqpAllType()
+		{
+			return DoQuery("SELECT EQP_TYPE_SID, TYPE FROM MES_EQP_TYPE ORDER BY TYPE");
+		}
+
+		/// <summary>The equipment of a group, by the group's name: EQP_EQP_SID, EQUIPMENT.</summary>
+		public DataView GetEqpGroupEquip(string groupName)
+		{
+			return DoQuery("SELECT E.EQP_EQP_SID, E.EQUIPMENT FROM MES_EQP_EQP E, MES_EQP_GROUP_EQP GE, MES_EQP_GROUP G" +
+				" WHERE G.GROUPNAME = @name AND GE.EQP_GROUP_SID = G.EQP_GROUP_SID AND E.EQP_EQP_SID = GE.EQP_EQP_SID ORDER BY E.EQUIPMENT", "@name", groupName);
+		}
+
+		/// <summary>The equipment of a type, by the type's name: EQP_EQP_SID, EQUIPMENT.</summary>
+		public DataView GetEqpTypeEquip(string typeName)
+		{
+			return DoQuery("SELECT E.EQP_EQP_SID, E.EQUIPMENT FROM MES_EQP_EQP E, MES_EQP_TYPE T" +
+				" WHERE T.TYPE = @name AND E.EQP_TYPE_SID = T.EQP_TYPE_SID ORDER BY E.EQUIPMENT", "@name", typeName);
+		}
+
 		/// <summary>The value for a quoted SQL literal: ' doubled.</summary>
 		public static string SqlValue(string value)
 		{
