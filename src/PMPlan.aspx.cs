@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using quaroLix.Utility.web.upload;
 using System.Web.UI;
 using WipReference;
 
@@ -171,7 +170,7 @@ namespace quaroLix.PM.Admin
 				{
 					case "EQPGROUP":
 					{
-						dva = this.Query.GetEqpAllEqpGrou();
+						dva = this.Query.GetEqpAllGroup();
 
 						if(dva!=null)
 						{

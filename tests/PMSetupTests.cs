@@ -65,8 +65,10 @@ namespace PM.Tests
 			DateTime rolled = past.AddMonths(2);
 			Assert.Equal("SUADD0 " + Day(rolled.AddDays(-3)) + " " + Day(rolled) + " " + Day(rolled.AddDays(3)) + "\n" +
 				"SUADD1 " + Day(future.AddDays(-3)) + " " + Day(future) + " " + Day(future.AddDays(3)), Plans("SUADD"));
-			Assert.Contains(">SUADD</span>", b.Page);
-			Assert.Contains(">PMDue</span>", b.Page);
+			b.PostBack("ddlResourceType", new Dictionary<string, string> { { "ddlResourceType", "EQPGROUP" } });
+			b.PostBack("ddlResourceName", new Dictionary<string, string> { { "ddlResourceName", "SUADD" } });
+			Assert.Equal(new[] { "PM", "SUMONTH", "EQPGROUP", "SUADD", "3", "PLAN", "SUGROUP", "PMAlarm", "PMDue" },
+				Regex.Matches(b.Page, "id=\"dgdQuery_ctl02_[^\"]*\">([^<]*)</span>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
 
 			b.Click("dgdQuery$ctl02$ctl01", "Edit");
 			b.Post(new Dictionary<string, string> { { "dgdQuery$ctl02$txtTolerance", "5" }, { "dgdQuery$ctl02$ctl01", "Save" } });

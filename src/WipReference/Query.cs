@@ -126,6 +126,48 @@ namespace WipReference
 				" WHERE T.TYPE = @name AND E.EQP_TYPE_SID = T.EQP_TYPE_SID ORDER BY E.EQUIPMENT", "@name", typeName);
 		}
 
+		/// <summary>A column of an equipment's row, by its name.</summary>
+		public string GetEqpInfo(string equipment, string column, string attrType)
+		{
+			return Info("MES_EQP_EQP", "EQUIPMENT", equipment, column);
+		}
+
+		/// <summary>A column of a tool's row, by its name.</summary>
+		public string GetToolInfo(string tool, string column, ATTRTYPE attrType)
+		{
+			return Info("MES_TOOL_MAST", "TOOLNAME", tool, column);
+		}
+
+		/// <summary>A column of a carrier's row, by its number.</summary>
+		public string GetCARInfo(string carrier, string column, string attrType)
+		{
+			return Info("MES_CMS_CAR", "CARRIERNO", carrier, column);
+		}
+
+		private string Info(string table, string nameField, string name, string column)
+		{
+			DataView dv = DoQuery("SELECT " + column + " FROM " + table + " WHERE " + nameField + " = @name", "@name", name);
+			return dv == null ? null : dv[0][0].ToString();
+		}
+
+		/// <summary>An equipment's row, with its TAG.</summary>
+		public DataRowView GetEqpTag(string equipment)
+		{
+			return DoQuery("SELECT * FROM MES_EQP_EQP WHERE EQUIPMENT = @name", "@name", equipment)[0];
+		}
+
+		/// <summary>A carrier's row, with its TAG.</summary>
+		public DataRowView GetCARTag(string carrier)
+		{
+			return DoQuery("SELECT * FROM MES_CMS_CAR WHERE CARRIERNO = @name", "@name", carrier)[0];
+		}
+
+		/// <summary>A tool's row, with its TAG.</summary>
+		public DataView GetToolSysAttr(string tool)
+		{
+			return DoQuery("SELECT * FROM MES_TOOL_MAST WHERE TOOLNAME = @name", "@name", tool);
+		}
+
 		/// <summary>The value for a quoted SQL literal: ' doubled.</summary>
 		public static string SqlValue(string value)
 		{

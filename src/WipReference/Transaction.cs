@@ -35,7 +35,7 @@ namespace WipReference
 			get { return dbType; }
 		}
 
-		protected DbConnection Open()
+		protected internal DbConnection Open()
 		{
 			DbConnection conn = Factory.CreateConnection();
 			conn.ConnectionString = ConnectionString;
@@ -43,7 +43,7 @@ namespace WipReference
 			return conn;
 		}
 
-		protected DbCommand Command(DbConnection conn, DbTransaction tran, string sql, params object[] nameValues)
+		protected internal DbCommand Command(DbConnection conn, DbTransaction tran, string sql, params object[] nameValues)
 		{
 			DbCommand cmd = Factory.CreateCommand();
 			cmd.Connection = conn;
