@@ -9,6 +9,8 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
+using WipReference;
+using quaroLix.Utility.web.FRE;
 
 namespace quaroLix.PM.Admin
 {
@@ -247,7 +249,7 @@ namespace quaroLix.PM.Admin
 				switch (ddlResourceType.SelectedItem.Value.ToUpper())
 				{	
 					case "EQPGROUP":
-						dv = Query.GetEqpAllEqpGrou();
+						dv = Query.GetEqpAllGroup();
 						if (dv!=null)
 						{
 							dv.Sort="GROUPNAME";
@@ -356,8 +358,8 @@ namespace quaroLix.PM.Admin
 						sqlselect = " SELECT MES_TOOL_MAST.TOOLNAME";
 						sqlselect+= " FROM MES_TOOL_GROUP,MES_TOOL_GROUP_TOOL,MES_TOOL_MAST "+
 							" WHERE MES_TOOL_GROUP.GROUPNAME = N'"+WipReference.Query.SqlValue(ddlResourceGroup.SelectedItem.Text)+"'";
-						sqlselect+= " AND MES_TOOL_GROUP.TOOL_MAST_SID = MES_TOOL_MAST.TOOL_MAST_SID "+
-							" AND MES_TOOL_GROUP.TOOL_GROUP_SID = MES_TOOL_GROUP.TOOL_GROUP_SID "+
+						sqlselect+= " AND MES_TOOL_GROUP_TOOL.TOOL_MAST_SID = MES_TOOL_MAST.TOOL_MAST_SID "+
+							" AND MES_TOOL_GROUP_TOOL.TOOL_GROUP_SID = MES_TOOL_GROUP.TOOL_GROUP_SID "+
 							" ORDER BY MES_TOOL_MAST.TOOLNAME";
 						dv = Query.DoQuery(sqlselect);
 						if (dv!=null)
@@ -611,7 +613,7 @@ namespace quaroLix.PM.Admin
 					+ sqlWhere 
 					+ " ORDER BY A.ACTUALDATE DESC,A.RESOURCENAME ";
 			else
-				this.sql = @"SELECT A.*,MES_PM_ITEMGROUP.GROUPNAME AS PMGROUP, A.RESOURCENAME AS PMRESOURCE ,MES_PM_PERIOD.PERIODCODE,'T' EDITENABLE,MES_PM_PERIOD.PERIODNAME  "
+				this.sql = @"SELECT A.*,A.PMSTATUS AS EnterSTATUS,MES_PM_ITEMGROUP.GROUPNAME AS PMGROUP, A.RESOURCENAME AS PMRESOURCE ,MES_PM_PERIOD.PERIODCODE,'T' EDITENABLE,MES_PM_PERIOD.PERIODNAME  "
 				+ "FROM MES_PM_HIST A,MES_PM_ITEMGROUP,MES_PM_PERIOD "
 				+ @"WHERE A.RESOURCENAME = N'" +WipReference.Query.SqlValue(ddlResourceName.SelectedItem.Text.ToString()) + @"' "
 				+ @"AND A.RESOURCETYPE = N'" +WipReference.Query.SqlValue(Resourcetype.ToString() )+ @"' "

@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using quaroLix.Resource;
 using WipReference;
-using Transaction;
 using RIA = System.Reflection.Assembly;
 namespace quaroLix.PM.Admin
 {
