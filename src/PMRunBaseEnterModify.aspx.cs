@@ -270,15 +270,15 @@ namespace quaroLix.PM.Admin
                     case "EQP":
                         strClassName = oSysQuery.GetClassData("PM", "EQPPM");
 
-                        strDate = oSysQuery.GetPMCategory("EQPFinishPM");
+                        strDate = oSysQuery.GetClassData("PM", "EQPFinishPM");
                         break;
                     case "TOOL":
                         strClassName = oSysQuery.GetClassData("PM", "TOOLPM");
-                        strDate = oSysQuery.GetPMCategory("TOOLFinishPM");
+                        strDate = oSysQuery.GetClassData("PM", "TOOLFinishPM");
                         break;
                     case "CAR":
                         strClassName = oSysQuery.GetClassData("PM", "CARPM");
-                        strDate = oSysQuery.GetPMCategory("CARFinishPM");
+                        strDate = oSysQuery.GetClassData("PM", "CARFinishPM");
                         break;
                 }
                 // Missing finish-PM state for this resource type, including a type other than EQP,

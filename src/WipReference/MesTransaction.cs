@@ -112,4 +112,28 @@ namespace WipReference
 		public paraCMSChangeState(string carrier, string state, string time, DataRowView row, string reason, string comment, string note, string key, string function)
 			: base("MES_CMS_CAR", "CARRIERNO", "STATE", carrier, state, row) { }
 	}
+
+	/// <summary>Sets a PM attribute (a column of MES_PM_BASE) of a resource, found by its name and type.</summary>
+	public class paraModifyPMAttribute : MesPara
+	{
+		private readonly string name, type, attribute, value;
+
+		public paraModifyPMAttribute(string name, string resourceType, string attribute, string value, string time, DataRowView row,
+			string reason, string comment, string note, string key, string function)
+		{
+			this.name = name;
+			type = resourceType;
+			this.attribute = attribute;
+			this.value = value;
+		}
+
+		internal override void Run(Query query, DbConnection conn, DbTransaction tran)
+		{
+			string resources = type == "TOOL" ? "SELECT TOOL_MAST_SID FROM MES_TOOL_MAST WHERE TOOLNAME = @name"
+				: type == "CAR" ? "SELECT CMS_CAR_SID FROM MES_CMS_CAR WHERE CARRIERNO = @name"
+				: "SELECT EQP_EQP_SID FROM MES_EQP_EQP WHERE EQUIPMENT = @name";
+			query.Command(conn, tran, "UPDATE MES_PM_BASE SET " + attribute + " = @value WHERE RESOURCEID IN (" + resources + ")",
+				"@value", value, "@name", name).ExecuteNonQuery();
+		}
+	}
 }
