@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using System.Text.RegularExpressions;
 
 namespace WipReference
 {
@@ -42,24 +41,6 @@ namespace WipReference
 				column.AutoIncrement = false;
 			}
 			return table.DefaultView;
-		}
-
-		private object Scalar(string sql, params object[] nameValues)
-		{
-			using (DbConnection conn = Open())
-				return Command(conn, null, sql, nameValues).ExecuteScalar();
-		}
-
-		/// <summary>The text of a message with {0}, {1}... filled; a placeholder without an argument is left empty.</summary>
-		public string GetMessageString(string id, params string[] args)
-		{
-			object text = Scalar("SELECT MESSAGE FROM MES_SYS_MESSAGE WHERE MESSAGEID = @id", "@id", id);
-			if (text == null || text == DBNull.Value) return id;
-			return Regex.Replace(text.ToString(), @"\{(\d+)\}", delegate(Match m)
-			{
-				int i = int.Parse(m.Groups[1].Value);
-				return args != null && i < args.Length ? args[i] : "";
-			});
 		}
 
 		/// <summary>A new unique key for the key kinds; the server time as yyyy/MM/dd HH:mm:ss for the others.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.Common;
+using System.Text.RegularExpressions;
 
 namespace WipReference
 {
@@ -59,6 +60,24 @@ namespace WipReference
 			return cmd;
 		}
 
+		protected object Scalar(string sql, params object[] nameValues)
+		{
+			using (DbConnection conn = Open())
+				return Command(conn, null, sql, nameValues).ExecuteScalar();
+		}
+
+		/// <summary>The text of a message with {0}, {1}... filled; a placeholder without an argument is left empty.</summary>
+		public string GetMessageString(string id, params string[] args)
+		{
+			object text = Scalar("SELECT MESSAGE FROM MES_SYS_MESSAGE WHERE MESSAGEID = @id", "@id", id);
+			if (text == null || text == DBNull.Value) return id;
+			return Regex.Replace(text.ToString(), @"\{(\d+)\}", delegate(Match m)
+			{
+				int i = int.Parse(m.Groups[1].Value);
+				return args != null && i < args.Length ? args[i] : "";
+			});
+		}
+
 		/// <summary>Runs the non-empty statements in order in one transaction.</summary>
 		public bool DoTransaction(params string[] sqls)
 		{
@@ -83,7 +102,7 @@ namespace WipReference
 				{
 					object now = Command(conn, tran, "SELECT TAG FROM " + table + " WHERE " + keyField + " = @key", "@key", keyValue).ExecuteScalar();
 					if (now == null || Convert.ToString(now) != Convert.ToString(tag))
-						throw new Exception(((Query)this).GetMessageString("WRN-00001"));
+						throw new Exception(GetMessageString("WRN-00001"));
 				}
 				foreach (string sql in sqls)
 					if (sql != null && sql.Trim().Length > 0)
