@@ -16,6 +16,17 @@ namespace WipReference
 			set { fields[field] = value; }
 		}
 
+		/// <summary>True when the field has been set.</summary>
+		internal bool Contains(string field)
+		{
+			return fields.Contains(field);
+		}
+
+		internal int Count
+		{
+			get { return fields.Count; }
+		}
+
 		internal static string Literal(object value)
 		{
 			if (value == null || value == DBNull.Value) return "NULL";

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using WipReference;
 
@@ -14,7 +13,6 @@ namespace quaroLix.Data.Schema
 		private readonly string table, keyField, keyValue;
 		private readonly DataRowView row;
 		private readonly xRec changes = new xRec();
-		private readonly List<string> changed = new List<string>();
 
 		protected PmRec(string table, string keyField, string keyValue, Query query)
 		{
@@ -28,8 +26,8 @@ namespace quaroLix.Data.Schema
 
 		public object this[string field]
 		{
-			get { return changed.Contains(field.ToUpper()) ? changes[field] : row[field]; }
-			set { changes[field] = value; if (!changed.Contains(field.ToUpper())) changed.Add(field.ToUpper()); }
+			get { return changes.Contains(field) ? changes[field] : row[field]; }
+			set { changes[field] = value; }
 		}
 
 		/// <summary>The row as loaded into the history table, with RECTIME.</summary>
@@ -45,8 +43,8 @@ namespace quaroLix.Data.Schema
 		/// <summary>The UPDATE of the fields set (with USERID, UPDATETIME and the next TAG) and the before-image; none when nothing was set.</summary>
 		public string[] GetUpdateSqls(string user, string time)
 		{
-			if (changed.Count == 0) return new string[0];
-			if (!changed.Contains("TAG")) this["TAG"] = Query.IncreaseTag(row["TAG"].ToString());
+			if (changes.Count == 0) return new string[0];
+			if (!changes.Contains("TAG")) this["TAG"] = Query.IncreaseTag(row["TAG"].ToString());
 			this["USERID"] = user;
 			this["UPDATETIME"] = time;
 			return new string[] { changes.GetUpdateSql(table, keyField, keyValue), GetInsertHistSqls(user, time)[0] };
