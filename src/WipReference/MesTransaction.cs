@@ -14,7 +14,7 @@ namespace WipReference
 	/// <summary>One part of a MesTransaction.</summary>
 	public abstract class MesPara
 	{
-		internal abstract void Run(Query query, DbConnection conn, DbTransaction tran);
+		internal abstract void Run(Transaction query, DbConnection conn, DbTransaction tran);
 	}
 
 	/// <summary>Parts run in order in one database transaction.</summary>
@@ -57,7 +57,7 @@ namespace WipReference
 			this.sqls = sqls;
 		}
 
-		internal override void Run(Query query, DbConnection conn, DbTransaction tran)
+		internal override void Run(Transaction query, DbConnection conn, DbTransaction tran)
 		{
 			foreach (string sql in sqls)
 				if (sql != null && sql.Trim().Length > 0)
@@ -84,7 +84,7 @@ namespace WipReference
 			tag = row["TAG"];
 		}
 
-		internal override void Run(Query query, DbConnection conn, DbTransaction tran)
+		internal override void Run(Transaction query, DbConnection conn, DbTransaction tran)
 		{
 			int done = query.Command(conn, tran, "UPDATE " + table + " SET " + field + " = @value, TAG = TAG + 1 WHERE " + nameField + " = @name AND TAG = @tag",
 				"@value", value, "@name", name, "@tag", tag).ExecuteNonQuery();
@@ -127,7 +127,7 @@ namespace WipReference
 			this.value = value;
 		}
 
-		internal override void Run(Query query, DbConnection conn, DbTransaction tran)
+		internal override void Run(Transaction query, DbConnection conn, DbTransaction tran)
 		{
 			string resources = type == "TOOL" ? "SELECT TOOL_MAST_SID FROM MES_TOOL_MAST WHERE TOOLNAME = @name"
 				: type == "CAR" ? "SELECT CMS_CAR_SID FROM MES_CMS_CAR WHERE CARRIERNO = @name"

@@ -104,9 +104,7 @@ namespace WipReference
 					if (now == null || Convert.ToString(now) != Convert.ToString(tag))
 						throw new Exception(GetMessageString("WRN-00001"));
 				}
-				foreach (string sql in sqls)
-					if (sql != null && sql.Trim().Length > 0)
-						Command(conn, tran, sql).ExecuteNonQuery();
+				new paraDoSqls(sqls).Run(this, conn, tran);
 				tran.Commit();
 			}
 			return true;

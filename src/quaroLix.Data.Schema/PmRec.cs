@@ -54,7 +54,7 @@ namespace quaroLix.Data.Schema
 		public string[] GetDeleteSqls(string user, string time)
 		{
 			return new string[] { GetInsertHistSqls(user, time)[0],
-				"DELETE FROM " + table + " WHERE " + keyField + " = N'" + Query.SqlValue(keyValue) + "'" };
+				"DELETE FROM " + table + " WHERE " + keyField + " = " + xRec.Literal(keyValue) };
 		}
 	}
 
