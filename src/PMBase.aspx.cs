@@ -34,6 +34,8 @@ namespace quaroLix.PM.Admin
 		protected System.Web.UI.WebControls.DataGrid dgdQuery;
 		string sql;
 		string ErrorMsg;
+		// The table row of each grid item on the page, taken by SaveToDataView before its writes.
+		DataRow[] itemRows;
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
@@ -240,9 +242,9 @@ namespace quaroLix.PM.Admin
 
 					if (CorrectDate(baseDate) == "-1")
 				    {
-						// The message shows the 1-based row number and resource name so the user
-						// can find the bad date.
-						ErrorMsg = (i+1).ToString()+"."+dvQuery[i]["ResourceName"].ToString()+_UIFace.GetFaceString("colBaseDate");
+						// The message shows the row number and resource name of the item's row, on
+						// any page and in any sort, so the user can find the bad date.
+						ErrorMsg = (dgdQuery.Items[i].DataSetIndex+1).ToString()+"."+itemRows[i]["ResourceName"].ToString()+_UIFace.GetFaceString("colBaseDate");
 						throw new Exception(Query.GetMessageString("ERR-00005", new string[] { ErrorMsg }));
 					}
 				}
@@ -554,11 +556,15 @@ namespace quaroLix.PM.Admin
 				int ind = dgdQuery.CurrentPageIndex;
 				int pgsize = dgdQuery.PageSize;
 
+				// DataSetIndex is the item's position in the view the grid was bound to, which may
+				// be sorted. The rows of the shown page are all taken before the writes, as a
+				// write to the sort column moves rows in the view.
+				itemRows = new DataRow[dgdQuery.Items.Count];
+				for(int i=0; i<dgdQuery.Items.Count; i++)
+					itemRows[i] = dvQuery[dgdQuery.Items[i].DataSetIndex].Row;
 				for(int i=0; i<dgdQuery.Items.Count; i++)
 				{
-					// DataSetIndex maps the visible row on the current page back to its row in the
-					// whole data set, so only the rows on the shown page are copied back.
-					int dvIndex = dgdQuery.Items[i].DataSetIndex;
+					int dvIndex = dvQuery.Table.Rows.IndexOf(itemRows[i]);
 
 					TextBox ctl = (TextBox)dgdQuery.Items[i].Cells[2].Controls[1];
 					// The raw text is stored unvalidated here; ChkAllData checks it afterwards.

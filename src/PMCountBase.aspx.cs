@@ -40,6 +40,9 @@ namespace quaroLix.PM.Admin
 
 		private string ErrorMsg;
 
+		// The table row of each grid item on the page, taken by SaveToDataView before its writes.
+		private DataRow[] itemRows;
+
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			try
@@ -244,11 +247,10 @@ namespace quaroLix.PM.Admin
 							//END		PM公差 不得為非數字判斷
 							if(ddlPMItemGroup == null || ddlPMItemGroup.Trim() =="")
 							{
-								// The row number and name are taken from dvQuery at the grid item
-								// position i. This matches the grid row only on the first page
-								// with no sort applied.
-								ErrorMsg = (i+1).ToString()+"."+
-									dvQuery[i]["ResourceName"].ToString()
+								// The row number and name are those of the item's row, on any page
+								// and in any sort.
+								ErrorMsg = (dgdQuery.Items[i].DataSetIndex+1).ToString()+"."+
+									itemRows[i]["ResourceName"].ToString()
 									+" "+_UIFace.GetFaceString("colPMItemGroup");
 								throw new Exception(Query.GetMessageString("ERR-00004",ErrorMsg));
 							}
@@ -591,12 +593,15 @@ namespace quaroLix.PM.Admin
 			{
 				int idgnCurrentPage = dgdQuery.CurrentPageIndex;
 				int	idgnPagesize	= dgdQuery.PageSize;
+				// DataSetIndex is the item's position in the view the grid was bound to, which may
+				// be sorted. The rows are all taken before the writes, as a write to the sort
+				// column moves rows in the view.
+				itemRows = new DataRow[dgdQuery.Items.Count];
+				for(int i = 0;i < dgdQuery.Items.Count;i ++)
+					itemRows[i] = dvQuery[dgdQuery.Items[i].DataSetIndex].Row;
 				for(int i = 0;i < dgdQuery.Items.Count;i ++)
 				{
-					// DataSetIndex maps the grid row to its row in the data table. That keeps the
-					// mapping correct on pages after the first, where the grid item index and the
-					// table row differ.
-					int dvIndex = dgdQuery.Items[i].DataSetIndex;
+					int dvIndex = dvQuery.Table.Rows.IndexOf(itemRows[i]);
 					TextBox tbCount = (TextBox)dgdQuery.Items[i].Cells[2].Controls[1];
 					TextBox tbTolerance  = (TextBox)dgdQuery.Items[i].Cells[3].Controls[1];
 					DropDownList ddlPM_Item_Group = (DropDownList)dgdQuery.Items[i].Cells[4].Controls[1];

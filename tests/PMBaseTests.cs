@@ -19,6 +19,14 @@ namespace PM.Tests
 			return b;
 		}
 
+		/// <summary>Ten more machines in the group, so that a query fills two pages.</summary>
+		internal static void MoreMachines(string group)
+		{
+			for (int i = 0; i < 10; i++)
+				Browser.Sql("INSERT INTO MES_EQP_EQP (EQP_EQP_SID,EQUIPMENT) VALUES ('" + group + "X" + i + "','" + group + "X" + i + "');" +
+					"INSERT INTO MES_EQP_GROUP_EQP (EQP_GROUP_SID,EQP_EQP_SID) VALUES ('" + group + "','" + group + "X" + i + "');");
+		}
+
 		static string Save(Browser b, string first, string second)
 		{
 			b.Post(new Dictionary<string, string> { { "dgdQuery$ctl02$ttbBaseDate", first }, { "dgdQuery$ctl03$ttbBaseDate", second }, { "btnSave", "x" } });
@@ -34,17 +42,28 @@ namespace PM.Tests
 			Assert.Equal("Saved successfully. ", Save(b, "2026/01/05", ""));
 			Assert.Equal("EQP\t2026/01/05\tN\t1\nEQP\t\tN\t1", Browser.Sql("SELECT RESOURCETYPE,BASEDATE,RUNBASE,TAG FROM MES_PM_BASE WHERE RESOURCEID LIKE 'BSAVE%' ORDER BY RESOURCEID"));
 			Assert.Contains("value=\"2026/01/05\"", b.Page);
-			Assert.Equal("Saved successfully. ", Save(b, "2026-2-5", "2026/03/01"));
-			Assert.Equal("2026/02/05\t2\n2026/03/01\t2", Browser.Sql("SELECT BASEDATE,TAG FROM MES_PM_BASE WHERE RESOURCEID LIKE 'BSAVE%' ORDER BY RESOURCEID"));
+			Assert.Equal("Saved successfully. ", Save(b, "2026-4-5", "2026/03/01"));
+			Assert.Equal("2026/04/05\t2\n2026/03/01\t2", Browser.Sql("SELECT BASEDATE,TAG FROM MES_PM_BASE WHERE RESOURCEID LIKE 'BSAVE%' ORDER BY RESOURCEID"));
 			Assert.Equal("2026/01/05\t1", Browser.Sql("SELECT BASEDATE,TAG FROM MES_PM_BASE_HIST WHERE RESOURCEID = 'BSAVEA'"));
+			b.PostBack("dgdQuery$ctl01$ctl01");
+			Assert.Equal("Saved successfully. ", Save(b, "2026/05/01", "2026/04/05"));
+			Assert.Equal("2026/04/05\n2026/05/01", Browser.Sql("SELECT BASEDATE FROM MES_PM_BASE WHERE RESOURCEID LIKE 'BSAVE%' ORDER BY RESOURCEID"));
 		}
 
-		[Fact]
-		public void BadDateNamesTheRowAndSavesNothing()
+		[Theory]
+		[InlineData("BBAD", "2.BBADBBase Date is not a valid value.")]
+		[InlineData("BPBAD", "12.BPBADX9Base Date is not a valid value.")]
+		public void BadDateNamesTheRowAndSavesNothing(string group, string message)
 		{
-			Browser b = Queried("PMBase.aspx", "BBAD");
-			Assert.Equal("2.BBADBBase Date is not a valid value.", Save(b, "2026/01/05", "not a date"));
-			Assert.Equal("0", Browser.Sql("SELECT COUNT(*) FROM MES_PM_BASE WHERE RESOURCEID LIKE 'BBAD%'"));
+			Browser b = Queried("PMBase.aspx", group);
+			if (group == "BPBAD")
+			{
+				MoreMachines(group);
+				b.Click("btnQuery");
+				b.Pager("2");
+			}
+			Assert.Equal(message, Save(b, "2026/01/05", "not a date"));
+			Assert.Equal("0", Browser.Sql("SELECT COUNT(*) FROM MES_PM_BASE WHERE RESOURCEID LIKE '" + group + "%'"));
 		}
 
 		[Fact]
@@ -70,12 +89,12 @@ namespace PM.Tests
 		public void PagingKeepsTheEditsOfThePageLeft()
 		{
 			Browser b = Queried("PMBase.aspx", "BPAGE");
-			for (int i = 0; i < 10; i++)
-				Browser.Sql("INSERT INTO MES_EQP_EQP (EQP_EQP_SID,EQUIPMENT) VALUES ('BPAGEX" + i + "','BPAGEX" + i + "');" +
-					"INSERT INTO MES_EQP_GROUP_EQP (EQP_GROUP_SID,EQP_EQP_SID) VALUES ('BPAGE','BPAGEX" + i + "');");
+			MoreMachines("BPAGE");
 			b.Click("btnQuery");
 			b.Post(new Dictionary<string, string> { { "dgdQuery$ctl02$ttbBaseDate", "2026/04/04" } });
 			b.Pager("2");
+			Assert.Contains("<td>BPAGEX9</td>", b.Page);
+			Assert.DoesNotContain("<td>BPAGEA</td>", b.Page);
 			b.Pager("1");
 			Assert.Contains("value=\"2026/04/04\"", b.Page);
 		}
@@ -122,9 +141,12 @@ namespace PM.Tests
 			Assert.Equal("Saved successfully. ", Save(b, "5", "1", "CBG"));
 			Assert.Equal("Y\t5\t1\tCBG\tALM-PM\tAT-PMDUE\t1\nN\t0\t0\t\tALM-EQP\tAT-EQPDOWN\t1",
 				Browser.Sql("SELECT RUNBASE,PMCOUNT,TOLERANCECOUNT,PM_ITEMGROUP_SID,SEC_RIGHT_SID,ALM_TYPE_SID,TAG FROM MES_PM_BASE WHERE RESOURCEID LIKE 'CSAVE%' ORDER BY RESOURCEID"));
+			b.PostBack("dgdQuery$ctl01$ctl01");
+			Assert.Equal("Saved successfully. ", Save(b, "7", "2", "CBG"));
+			Assert.Equal("5\t1\n7\t2", Browser.Sql("SELECT PMCOUNT,TOLERANCECOUNT FROM MES_PM_BASE WHERE RESOURCEID LIKE 'CSAVE%' ORDER BY RESOURCEID"));
 			Assert.Equal("Saved successfully. ", Save(b, "", "", "CBG"));
-			Assert.Equal("N\t0\t2", Browser.Sql("SELECT RUNBASE,PMCOUNT,TAG FROM MES_PM_BASE WHERE RESOURCEID = 'CSAVEA'"));
-			Assert.Equal("Y\t5\t1", Browser.Sql("SELECT RUNBASE,PMCOUNT,TAG FROM MES_PM_BASE_HIST WHERE RESOURCEID = 'CSAVEA'"));
+			Assert.Equal("N\t0\t3", Browser.Sql("SELECT RUNBASE,PMCOUNT,TAG FROM MES_PM_BASE WHERE RESOURCEID = 'CSAVEA'"));
+			Assert.Equal("Y\t5\t2", Browser.Sql("SELECT RUNBASE,PMCOUNT,TAG FROM MES_PM_BASE_HIST WHERE RESOURCEID = 'CSAVEA' ORDER BY TAG DESC LIMIT 1"));
 		}
 
 		[Theory]
@@ -132,9 +154,16 @@ namespace PM.Tests
 		[InlineData("CREF2", "5", "", "CBG", "Tolerance Count is required.")]
 		[InlineData("CREF3", "5", "1.5", "CBG", "Tolerance Count is not a valid value.")]
 		[InlineData("CREF4", "5", "1", "", "1.CREF4A PM Item Group is required and cannot contain spaces.")]
+		[InlineData("CREF5", "5", "1", "", "11.CREF5X8 PM Item Group is required and cannot contain spaces.")]
 		public void BadCountsAreRefused(string resources, string count, string tolerance, string group, string message)
 		{
 			Browser b = PMBaseTests.Queried("PMCountBase.aspx", resources);
+			if (resources == "CREF5")
+			{
+				PMBaseTests.MoreMachines(resources);
+				b.Click("btnQuery");
+				b.Pager("2");
+			}
 			Assert.Equal(message, Save(b, count, tolerance, group));
 			Assert.Equal("0", Browser.Sql("SELECT COUNT(*) FROM MES_PM_BASE WHERE RESOURCEID LIKE 'CREF%'"));
 		}
