@@ -65,12 +65,13 @@ namespace quaroLix.PM.Admin
 					ShowResourceType();
 					// Saved list positions, not values, are restored from session. Group indexes
 					// only line up if the group list is rebuilt for the same type before they are
-					// applied, which is why the order here matters.
+					// applied, which is why the order here matters. PMPlan's group list has no
+					// "ALL", so its position moves one down here.
 					if (Session["pPlan_ResourceType"] != null && Session["pPlan_ResourceType"].ToString() != "")
 						ddlResourceType.SelectedIndex = Convert.ToInt32(Session["pPlan_ResourceType"].ToString());
 					ShowResourceGroup();
 					if (Session["pPlan_ResourceGroup"] != null && Session["pPlan_ResourceGroup"].ToString() != "")
-						ddlResourceGroup.SelectedIndex = Convert.ToInt32(Session["pPlan_ResourceGroup"].ToString());
+						ddlResourceGroup.SelectedIndex = Convert.ToInt32(Session["pPlan_ResourceGroup"].ToString()) + 1;
 					ShowResourceName();
 					ShowPeriods();
 					ttbQueryPeriod.Text = "30";
@@ -368,6 +369,8 @@ namespace quaroLix.PM.Admin
                 // Validation runs first because the day count is later placed into the date query.
                 CheckData();
 				int k = 0;
+				// The condition of the chosen group or type, by its name.
+				string groupCondition = "";
 				switch (ddlResourceType.SelectedItem.Value.ToUpper())
 				{
 					case "EQPGROUP":		// Eqp Group
@@ -378,6 +381,7 @@ namespace quaroLix.PM.Admin
 							sql = sql + "AND PERIODNAME = N'" + Query.SqlValue(ddlPeriod.SelectedItem.Text) + "' ";
 						if(ddlResourceName.SelectedItem.Text != "ALL")
 							sql = sql + "AND B.EQUIPMENT =N'" + Query.SqlValue(ddlResourceName.SelectedItem.Text) + "'";
+						groupCondition = " AND A.GROUPNAME = @name";
 						break;
 					case "EQPTYPE":		// Eqp Type
 						sql = "SELECT PMTYPE,PERIODNAME,RESOURCETYPE,RESOURCENAME AS PMRESOURCE,PLANDATE,TOLERANCE,D.GROUPNAME,C.PERIODCODE " +
@@ -387,6 +391,7 @@ namespace quaroLix.PM.Admin
 							sql = sql + "AND PERIODNAME = N'" + Query.SqlValue(ddlPeriod.SelectedItem.Text) + "' ";
 						if(ddlResourceName.SelectedItem.Text != "ALL")
 							sql = sql + "AND A.EQUIPMENT =N'" + Query.SqlValue(ddlResourceName.SelectedItem.Text) + "'";
+						groupCondition = " AND A.EQP_TYPE_SID IN (SELECT EQP_TYPE_SID FROM MES_EQP_TYPE WHERE TYPE = @name)";
 						break;
                     case "TOOLGROUP":		// Tool Group
 						sql = "SELECT PMTYPE,PERIODNAME,RESOURCETYPE,RESOURCENAME AS PMRESOURCE,PLANDATE,TOLERANCE,E.GROUPNAME,D.PERIODCODE " +
@@ -396,6 +401,7 @@ namespace quaroLix.PM.Admin
 							sql = sql + "AND PERIODNAME = N'" + Query.SqlValue(ddlPeriod.SelectedItem.Text) + "' ";
 						if(ddlResourceName.SelectedItem.Text != "ALL")
 							sql = sql + "AND C.RESOURCENAME=N'" + Query.SqlValue(ddlResourceName.SelectedItem.Text) + "'";
+						groupCondition = " AND B.GROUPNAME = @name";
 						break;
                     case "TOOLTYPE":		// Tool Type
 						sql = "SELECT PMTYPE,PERIODNAME,RESOURCETYPE,RESOURCENAME AS PMRESOURCE,PLANDATE,TOLERANCE,D.GROUPNAME,C.PERIODCODE " +
@@ -405,6 +411,7 @@ namespace quaroLix.PM.Admin
 							sql = sql + "AND PERIODNAME = N'" + Query.SqlValue(ddlPeriod.SelectedItem.Text) + "' ";
 						if(ddlResourceName.SelectedItem.Text != "ALL")
 							sql = sql + "AND A.TOOLNAME = N'" + Query.SqlValue(ddlResourceName.SelectedItem.Text) + "'";
+						groupCondition = " AND A.TOOL_TYPE_SID IN (SELECT TOOL_TYPE_SID FROM MES_TOOL_TYPE WHERE TYPE = @name)";
 						break;
 					case "CARGROUP":		// Car Group
 						sql = "SELECT PMTYPE,PERIODNAME,RESOURCETYPE,RESOURCENAME AS PMRESOURCE,PLANDATE,TOLERANCE,E.GROUPNAME,D.PERIODCODE " +
@@ -414,6 +421,7 @@ namespace quaroLix.PM.Admin
 							sql = sql + "AND PERIODNAME = N'" + Query.SqlValue(ddlPeriod.SelectedItem.Text) + "' ";
 						if(ddlResourceName.SelectedItem.Text != "ALL")
 							sql = sql + "AND B.CARRIERNO=N'" + Query.SqlValue(ddlResourceName.SelectedItem.Text) + "'";
+						groupCondition = " AND A.GROUPNAME = @name";
 						break;
                     case "CARTYPE":		// Car Type
 						sql = "SELECT PMTYPE,PERIODNAME,RESOURCETYPE,RESOURCENAME AS PMRESOURCE,PLANDATE,TOLERANCE,D.GROUPNAME,C.PERIODCODE " +
@@ -423,13 +431,16 @@ namespace quaroLix.PM.Admin
 							sql = sql + "AND PERIODNAME = N'" + Query.SqlValue(ddlPeriod.SelectedItem.Text) + "' ";
 						if(ddlResourceName.SelectedItem.Text != "ALL")
 							sql = sql + "AND A.CARRIERNO= N'" + Query.SqlValue(ddlResourceName.SelectedItem.Text) + "'";
+						groupCondition = " AND A.CMS_TYPE_SID IN (SELECT CMS_TYPE_SID FROM MES_CMS_TYPE WHERE TYPE = @name)";
 						break;
 				}
+				if(ddlResourceGroup.SelectedItem.Text != "ALL")
+					sql += groupCondition;
 				// Sorting by resource name keeps each resource's plans next to each other before
 				// they are expanded.
 				sql += " ORDER BY RESOURCENAME ";
 				DataView dvStatus;
-				dvStatus = Query.DoQuery(sql);
+				dvStatus = Query.DoQuery(sql, "@name", ddlResourceGroup.SelectedItem.Text);
 				// An empty result clears the grid before the "no data" message is raised. The
 				// catch below then disables export.
 				if (dvStatus == null) 
@@ -704,7 +715,7 @@ namespace quaroLix.PM.Admin
 				// If no file name format is configured, a timestamp is used, so each export gets a
 				// new file name.
 				if(sFormat == null)
-					sFormat = "yyyyMMddhhmmss";
+					sFormat = "yyyyMMddHHmmss";
 				string sFileName = SystemClass+DateTime.Now.ToString(sFormat)+".csv";
 				mExportFileName = System.Configuration.ConfigurationSettings.AppSettings["ReportPath"] 
 					+ sFileName;

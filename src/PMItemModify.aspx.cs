@@ -137,10 +137,7 @@ namespace quaroLix.PM.Admin {
 					oSysQuery.DoTransaction(sSqlTemp);
 					lblStatus.Text = oSysQuery.GetMessageString("INF-00003","");
 					Session["PMItemAction"] = "U";
-					// The session key written here is "PMITemKey", a different key from
-					// "PMItemKey" that Page_Load, ShowItemInfo and UpdateSetup read, because
-					// session keys are compared case-sensitively.
-					Session["PMITemKey"] =sSID;
+					Session["PMItemKey"] =sSID;
 					this.ttbItemName.Enabled =false;
 
 				}

@@ -736,11 +736,10 @@ namespace quaroLix.PM.Admin
 
 				//‘⁄ExportSysFileNameÕ¯“≥√Ê…Ë÷√∏√ClassµƒExportFileName
 				string FileFormat = Query.GetClassData(SystemClass,SystemItem);
-				// With no format configured for this class, a stamp such as "20240105093012" is
-				// used. "hh" is the 12-hour clock, so morning and afternoon exports at the same
-				// clock time get the same name.
+				// With no format configured for this class, a stamp such as "20240105193012" is
+				// used.
 				if (FileFormat == null)
-					FileFormat = "yyyyMMddhhmmss";
+					FileFormat = "yyyyMMddHHmmss";
 				// The file ends in .csv but is tab separated. It is written as UTF-16
 				// (Encoding.Unicode), which spreadsheet programs can open.
 				string fileName = SystemClass +DateTime.Now.ToString(FileFormat) + ".csv";
@@ -753,17 +752,11 @@ namespace quaroLix.PM.Admin
 				FileStream fileSaveStatus =	new FileStream (mExportFileName ,FileMode.Create);
 				StreamWriter mysw = new StreamWriter(fileSaveStatus,Encoding.Unicode);
 				string toPrint;
-				//grabs the Column Head values from grid control Header Column
+				// The header names the twelve fields in the order each line below writes them.
 				toPrint="";
-				// Header cells come from the visible grid columns, but row cells are a fixed list
-				// of twelve fields. The two must be kept in the same count and order by hand.
-				for (int i=0 ; i< dgdQuery.Columns.Count ; i++)
-				{
-					if (dgdQuery.Columns[i].Visible)
-					{
-						toPrint +=dgdQuery.Columns[i].HeaderText+"\t";
-					}
-				}
+				foreach (string key in new string[] {"colUserID","colPMType","colPeriodName","colResourceType","colResourceName","colEnterStatus",
+					"colActualDate","colExtendDay","colPlanDate","colTolerance","colPMItemGroup","colExtendDescr"})
+					toPrint +=_UIFace.GetFaceString(key)+"\t";
 				mysw.WriteLine(toPrint);
 
 				//grabs the row values of grid Control and print in a line

@@ -454,21 +454,20 @@ namespace quaroLix.PM.Admin
 							throw new Exception(oSysQuery.GetMessageString("WRN-00035",itemname));		
 
 						// When both limits are set, the reading must lie within LOWSPEC..UPSPEC
-						// inclusive. When only one is set, only that side is checked.
-						// Convert.ToInt64 throws on a decimal reading such as "1.5", even though
-						// IsNumber accepts it.
+						// inclusive. When only one is set, only that side is checked. Readings and
+						// limits are compared as decimals, as IsNumber accepts "1.5".
 						if(dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["LOWSPEC"].ToString()!="" && dvQuery[0]["UPSPEC"].ToString()!="")
 						{		
-							if(Convert.ToInt64(dvQuery[0]["LOWSPEC"]) > Convert.ToInt64(getitemdata) 
-								|| Convert.ToInt64(getitemdata) > Convert.ToInt64(dvQuery[0]["UPSPEC"]))
+							if(Convert.ToDecimal(dvQuery[0]["LOWSPEC"]) > Convert.ToDecimal(getitemdata) 
+								|| Convert.ToDecimal(getitemdata) > Convert.ToDecimal(dvQuery[0]["UPSPEC"]))
 								throw new Exception(oSysQuery.GetMessageString("ERR-00016",itemnamedisp));
 						}
 						else
 						{
-							if(dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["LOWSPEC"].ToString()!="" && Convert.ToInt64(dvQuery[0]["LOWSPEC"]) > Convert.ToInt64(getitemdata))
+							if(dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["LOWSPEC"].ToString()!="" && Convert.ToDecimal(dvQuery[0]["LOWSPEC"]) > Convert.ToDecimal(getitemdata))
 								throw new Exception(oSysQuery.GetMessageString("ERR-00016",itemnamedisp));
 
-							if(dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["UPSPEC"].ToString()!="" && Convert.ToInt64(getitemdata) > Convert.ToInt64(dvQuery[0]["UPSPEC"]))
+							if(dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["UPSPEC"].ToString()!="" && Convert.ToDecimal(getitemdata) > Convert.ToDecimal(dvQuery[0]["UPSPEC"]))
 								throw new Exception(oSysQuery.GetMessageString("ERR-00016",itemnamedisp));
 						}
 					

@@ -67,13 +67,13 @@ namespace PM.Tests
 		}
 
 		[Fact]
-		public void ExportWritesTheVisibleHeadersAndTwelveFields()
+		public void ExportHeaderNamesTheTwelveFields()
 		{
 			Browser b = Query();
 			b.Click("btnExport");
 			Assert.Matches("/PM/REPORT/+PMPlanHist\\d+\\.csv$", b.Url);
 			string[] lines = System.IO.File.ReadAllLines(System.IO.Path.Combine(Environment.GetEnvironmentVariable("REPORT_DIR"), b.Url.Substring(b.Url.LastIndexOf('/') + 1)), System.Text.Encoding.Unicode);
-			Assert.StartsWith("Actual Date\tStatus\tRun Count\tPM Type\t", lines[0]);
+			Assert.Equal("User\tPM Type\tPeriod Name\tResource Type\tResource Name\tStatus\tActual Date\tExtend Days\tPlan Date\tTolerance\tPM Item Group\tExtend Reason\t", lines[0]);
 			Assert.Equal(4, lines.Length);
 			Assert.Equal("ADMIN\tPM\tHSWEEK\tEQP\tHSEQP\tEXTEND\t" + DateTime.Today.ToString("yyyy/MM/dd") + " 00:00:02\t4\t" + DateTime.Today.ToString("yyyy/MM/dd") + " 00:00:00\t2\tHSGROUP\tparts\t", lines[2]);
 		}
