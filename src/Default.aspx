@@ -11,7 +11,7 @@
 			<asp:Button ID="btnSignIn" runat="server" />
 		</asp:Panel>
 		<asp:Panel ID="pnlMenu" runat="server" />
-		<p><asp:Label ID="lblStatus" runat="server" /></p>
+		<p><asp:Label ID="lblStatus" runat="server" EnableViewState="False" /></p>
 	</form>
 </body>
 </html>

@@ -14,7 +14,7 @@
 		<asp:Button id="Button1" runat="server" Visible="False" />
 		<asp:RadioButton id="RadioButton3" runat="server" Visible="False" />
 		<div style="display:none"><asp:TextBox id="ttbTag" runat="server" /></div>
-		<br /><asp:Label id="lblStatus" runat="server" />
+		<br /><asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 		<asp:DataGrid id="dgdQuery" runat="server" AutoGenerateColumns="False" AllowPaging="True" AllowSorting="True" PageSize="10" CellPadding="3">
 			<HeaderStyle BackColor="#4A3C8C" ForeColor="White" Font-Bold="True" />
 			<PagerStyle Mode="NumericPages" BackColor="#4A3C8C" ForeColor="White" />

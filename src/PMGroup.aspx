@@ -22,7 +22,7 @@
 				<td><asp:Button id="btnQuery" runat="server" /> <asp:Button id="btnAdd" runat="server" /></td>
 			</tr>
 		</table>
-		<asp:Label id="lblStatus" runat="server" />
+		<asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 		<asp:DataGrid id="dgdQuery" runat="server" AutoGenerateColumns="False" AllowPaging="True" AllowSorting="True" PageSize="10" CellPadding="3">
 			<HeaderStyle BackColor="#4A3C8C" ForeColor="White" Font-Bold="True" />
 			<PagerStyle Mode="NumericPages" BackColor="#4A3C8C" ForeColor="White" />

@@ -194,6 +194,7 @@ namespace quaroLix.PM.Admin
 				{
 					sSql="SELECT * FROM MES_PM_ITEMGROUP_ITEM WHERE PM_ITEMGROUP_VER_SID ='"+drv["PM_ITEMGROUP_VER_SID"].ToString() +"'";
 					DataView dvPMItemGroupItem=oSysQuery.DoQuery(sSql);
+					if(dvPMItemGroupItem!=null)
 					foreach( DataRowView drvPMItemGroupItem in dvPMItemGroupItem)
 						alExeSql.Add("DELETE FROM MES_PM_ITEMGROUP_ITEM WHERE PM_ITEMGROUP_VER_SID = '"+drvPMItemGroupItem["PM_ITEMGROUP_VER_SID"].ToString() +"'"); 
 				}	

@@ -60,7 +60,7 @@
 			<input type="hidden" id="hfdAddVerFlag" name="hfdAddVerFlag" value="false" />
 			<input type="hidden" id="hfdAddVerRouteAttrFlag" name="hfdAddVerRouteAttrFlag" value="false" />
 		</div>
-		<asp:Label id="lblStatus" runat="server" />
+		<asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 	</form>
 </body>
 </html>

@@ -19,7 +19,7 @@
 		<asp:TextBox id="ttbItemName" runat="server" />
 		<asp:Button id="btnQuery" runat="server" />
 		<asp:Button id="btnAdd" runat="server" />
-		<br /><asp:Label id="lblStatus" runat="server" />
+		<br /><asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 		<asp:DataGrid id="dgdQuery" runat="server" AutoGenerateColumns="False" AllowPaging="True" AllowSorting="True" PageSize="10" CellPadding="3">
 			<HeaderStyle BackColor="#4A3C8C" ForeColor="White" Font-Bold="True" />
 			<PagerStyle Mode="NumericPages" BackColor="#4A3C8C" ForeColor="White" />

@@ -58,7 +58,7 @@
 		<asp:Button id="btnExit" runat="server" />
 		<asp:Button id="Button1" runat="server" Visible="False" />
 		<div style="display:none"><asp:TextBox id="ttbTag" runat="server" /></div>
-		<br /><asp:Label id="lblStatus" runat="server" />
+		<br /><asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 	</form>
 </body>
 </html>

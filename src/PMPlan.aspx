@@ -39,7 +39,7 @@
 		<input type="hidden" id="hfdExtendDay" runat="server" />
 		<input type="hidden" id="hfdExtendDescr" runat="server" />
 		<input type="hidden" id="hfdAddFlag" runat="server" value="False" />
-		<asp:Label id="lblStatus" runat="server" />
+		<asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 		<asp:DataGrid id="dgdQuery" runat="server" AutoGenerateColumns="False" AllowPaging="True" AllowSorting="True" PageSize="10" CellPadding="3">
 			<HeaderStyle BackColor="#4A3C8C" ForeColor="White" Font-Bold="True" />
 			<PagerStyle Mode="NumericPages" BackColor="#4A3C8C" ForeColor="White" />

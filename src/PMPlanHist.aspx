@@ -32,7 +32,7 @@
 		</table>
 		<asp:Button id="btnQuery" runat="server" />
 		<asp:Button id="btnExport" runat="server" Enabled="False" />
-		<br /><asp:Label id="lblStatus" runat="server" />
+		<br /><asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 		<asp:DataGrid id="dgdQuery" runat="server" AutoGenerateColumns="False" AllowPaging="True" AllowSorting="True" PageSize="10" CellPadding="3">
 			<HeaderStyle BackColor="#4A3C8C" ForeColor="White" Font-Bold="True" />
 			<PagerStyle Mode="NumericPages" BackColor="#4A3C8C" ForeColor="White" />

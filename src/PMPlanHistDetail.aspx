@@ -30,7 +30,7 @@
 			</Columns>
 		</asp:DataGrid>
 		<asp:Button id="btnExit" runat="server" />
-		<br /><asp:Label id="lblStatus" runat="server" />
+		<br /><asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 	</form>
 </body>
 </html>

@@ -5,7 +5,7 @@
 <body>
 	<form id="frmMst" method="post" runat="server">
 		<h3><asp:Label id="lblFunName" runat="server" /></h3>
-		<asp:Label id="lblStatus" runat="server" />
+		<asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 		<asp:DataGrid id="dgdQuery" runat="server" AutoGenerateColumns="False" AllowPaging="True" PageSize="10" CellPadding="3">
 			<HeaderStyle BackColor="#4A3C8C" ForeColor="White" Font-Bold="True" />
 			<PagerStyle Mode="NumericPages" BackColor="#4A3C8C" ForeColor="White" />

@@ -32,7 +32,7 @@
 		</asp:DataGrid>
 		<asp:Button id="btnSave" runat="server" />
 		<asp:Button id="btnExit" runat="server" />
-		<br /><asp:Label id="lblStatus" runat="server" />
+		<br /><asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 	</form>
 </body>
 </html>

@@ -9,7 +9,7 @@
 		<asp:DropDownList id="ddlResourceType" runat="server" AutoPostBack="True">
 			<asp:ListItem Value="EQP">EQP</asp:ListItem><asp:ListItem Value="TOOL">TOOL</asp:ListItem><asp:ListItem Value="CAR">CAR</asp:ListItem>
 		</asp:DropDownList>
-		<br /><asp:Label id="lblStatus" runat="server" />
+		<br /><asp:Label id="lblStatus" runat="server" EnableViewState="False" />
 		<asp:DataGrid id="dgdQuery" runat="server" AutoGenerateColumns="False" AllowPaging="True" PageSize="10" CellPadding="3">
 			<HeaderStyle BackColor="#4A3C8C" ForeColor="White" Font-Bold="True" />
 			<PagerStyle Mode="NumericPages" BackColor="#4A3C8C" ForeColor="White" />

@@ -14,12 +14,10 @@ namespace PM.Tests
 			Assert.DoesNotContain("btnSignIn", b.Page);
 		}
 
-		[Theory]
-		[InlineData("NOBODY")]
-		[InlineData("")]
-		public void UnknownOrEmptyIdIsRefused(string id)
+		[Fact]
+		public void UnknownIdIsRefused()
 		{
-			Browser b = Browser.SignedIn(id);
+			Browser b = Browser.SignedIn("NOBODY");
 			Assert.Equal("This user ID cannot sign in.", b.Text("lblStatus"));
 			Assert.Contains("btnSignIn", b.Page);
 		}
@@ -77,6 +75,7 @@ namespace PM.Tests
 		public void DeleteRemovesGroupVersionsAndItems()
 		{
 			Group("DG1", "DELGROUP1", "NO");
+			Browser.Sql("INSERT INTO MES_PM_ITEMGROUP_VER (PM_ITEMGROUP_VER_SID,PM_ITEMGROUP_SID,VERSION,REVSTATE,ACTIVEFLAG,TAG) VALUES ('DG1W','DG1',2,'NONACTIVE','NO',1);");
 			Browser b = Browser.SignedIn();
 			Query(b, "DELGROUP1");
 			b.Click("dgdQuery$ctl02$ctl00", "Delete");

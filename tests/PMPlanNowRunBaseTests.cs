@@ -36,9 +36,9 @@ namespace PM.Tests
 			Assert.DoesNotContain("<td>PNLATER</td>", Browser.SignedIn().Get("PMPlanNow.aspx"));
 			Assert.EndsWith("/PMPlanNowModify.aspx", b.Url);
 			Assert.Contains("value=\"PNCAR\"", b.Page);
-			Assert.Equal("Saved successfully. ", PMPlanModifyTests.Save(b, "5", "10", "looks fine"));
+			Assert.Equal("Saved successfully. ", PMPlanModifyTests.Save(b, "5.5", "10", "looks fine"));
 			Assert.Equal("FINISH", Browser.Sql("SELECT PMSTATUS FROM MES_PM_HIST WHERE RESOURCENAME = 'PNCAR'"));
-			Assert.Equal("PLNOTE 1 looks fine\nPLOIL 1 5\nPLOIL 2 10", Browser.Sql("SELECT D.ITEMNAME, D.SAMPLESEQ, D.ITEMVALUE FROM MES_PM_HIST_DETAIL D JOIN MES_PM_HIST H ON H.PM_HIST_SID = D.PM_HIST_SID WHERE H.RESOURCENAME = 'PNCAR' AND D.SAMPLESEQ > 0 ORDER BY D.ITEMNAME, D.SAMPLESEQ").Replace("\t", " "));
+			Assert.Equal("PLNOTE 1 looks fine\nPLOIL 1 5.5\nPLOIL 2 10", Browser.Sql("SELECT D.ITEMNAME, D.SAMPLESEQ, D.ITEMVALUE FROM MES_PM_HIST_DETAIL D JOIN MES_PM_HIST H ON H.PM_HIST_SID = D.PM_HIST_SID WHERE H.RESOURCENAME = 'PNCAR' AND D.SAMPLESEQ > 0 ORDER BY D.ITEMNAME, D.SAMPLESEQ").Replace("\t", " "));
 			Assert.Equal(Day(3) + " " + Day(5) + " " + Day(7), Plans("PNCAR"));
 			Assert.Equal("8", Browser.Sql("SELECT PMTOTALCOUNT FROM MES_PM_BASE WHERE RESOURCEID = 'PNCAR'"));
 			Assert.Equal("IDLE\t2", Browser.Sql("SELECT STATE, TAG FROM MES_CMS_CAR WHERE CARRIERNO = 'PNCAR'"));
@@ -46,22 +46,19 @@ namespace PM.Tests
 			Assert.EndsWith("/PMPlanNow.aspx", b.Url);
 		}
 
+		public static object[][] BadReadings = {
+			new object[] { "PNREF1", "abc", "n", "PLOIL must be a number." },
+			new object[] { "PNREF2", "5", "", "PLNOTE Measurement 1 is required." },
+			new object[] { "PNLONG", "5", new string('x', 256), "The value is longer than 255 characters." } };
+
 		[Theory]
-		[InlineData("PNREF1", "abc", "n", "PLOIL must be a number.")]
-		[InlineData("PNREF2", "5", "", "PLNOTE Measurement 1 is required.")]
+		[MemberData(nameof(BadReadings))]
 		public void BadReadingsAreRefused(string name, string first, string note, string message)
 		{
 			Carrier(name);
 			Browser b = Entered(name);
 			Assert.Equal(message, PMPlanModifyTests.Save(b, first, "6", note));
 			Assert.Equal("0", Browser.Sql("SELECT COUNT(*) FROM MES_PM_HIST WHERE RESOURCENAME = '" + name + "'"));
-		}
-
-		[Fact]
-		public void ReadingLongerThan255IsRefused()
-		{
-			Carrier("PNLONG");
-			Assert.Equal("The value is longer than 255 characters.", PMPlanModifyTests.Save(Entered("PNLONG"), "5", "6", new string('x', 256)));
 		}
 	}
 

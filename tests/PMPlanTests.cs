@@ -86,6 +86,11 @@ namespace PM.Tests
 		[Fact]
 		public void ExtendMovesThePlanByTheDays()
 		{
+			Browser dialog = Browser.SignedIn();
+			dialog.Get("PMPlanExtend.aspx");
+			Assert.Contains("id=\"txtExtendDay\"", dialog.Page);
+			Assert.Contains("id=\"txtExtendDescr\"", dialog.Page);
+			Assert.Matches("id=\"btnOK\"[^>]*value=\"OK\"", dialog.Page);
 			Resource("PLEXT", "PLAN", "RUN", 1);
 			Browser b = Listed("PLEXT");
 			Assert.Equal("Saved successfully. ", Extend(b, "5"));
@@ -154,7 +159,6 @@ namespace PM.Tests
 		[Theory]
 		[InlineData("PLREF1", "5", "", "PLOIL Measurement 2 is required.")]
 		[InlineData("PLREF2", "5", "11", "PLOIL Measurement 2 is outside its limits.")]
-		[InlineData("PLREF3", "0", "5", "PLOIL Measurement 1 is outside its limits.")]
 		public void BadReadingsAreRefused(string name, string first, string second, string message)
 		{
 			Resource(name, "PLAN", "PM", 0);

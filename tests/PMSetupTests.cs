@@ -142,6 +142,22 @@ namespace PM.Tests
 		}
 
 		[Fact]
+		public void GroupChosenInPMPlanIsPreselectedAndFiltersThePlans()
+		{
+			Browser b = Browser.SignedIn();
+			b.Get("PMPlan.aspx");
+			b.PostBack("ddlResourceGroup", new Dictionary<string, string> { { "ddlResourceGroup", "EG-FAB2" } });
+			b.Get("PMFuturePlanQuery.aspx");
+			Assert.Contains("<option selected=\"selected\" value=\"EG-FAB2\">", b.Page);
+			b.PostBack("ddlPeriod", new Dictionary<string, string> { { "ddlPeriod", "FUP1" } });
+			b.Post(new Dictionary<string, string> { { "ttbQueryPeriod", "10" }, { "btnQuery", "x" } });
+			Assert.Contains("<td>FUEQP</td>", b.Page);
+			b.PostBack("ddlResourceGroup", new Dictionary<string, string> { { "ddlResourceGroup", "EG-FAB1" } });
+			b.Click("btnQuery");
+			Assert.DoesNotContain("<td>FUEQP</td>", b.Page);
+		}
+
+		[Fact]
 		public void ExportDownloadsTheRows()
 		{
 			Browser b = Query("10", "btnExport");
@@ -156,7 +172,11 @@ namespace PM.Tests
 		[InlineData("-1", "Days Ahead cannot be less than 0.")]
 		public void BadDayCountsAreRefused(string days, string message)
 		{
-			Assert.Equal(message, Query(days).Text("lblStatus"));
+			Browser b = Query(days);
+			Assert.Equal(message, b.Text("lblStatus"));
+			b.Post(new Dictionary<string, string> { { "ttbQueryPeriod", "10" }, { "btnQuery", "x" } });
+			Assert.Contains("<td>FUEQP</td>", b.Page);
+			Assert.Equal("", b.Text("lblStatus"));
 		}
 	}
 }

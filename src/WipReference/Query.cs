@@ -15,13 +15,7 @@ namespace WipReference
 	/// <summary>Queries of the MES database: data, messages, keys, time, rights and class data.</summary>
 	public class Query : Transaction
 	{
-		/// <summary>The rows of sql as a writable view; null when no row came back.</summary>
-		public DataView DoQuery(string sql)
-		{
-			return DoQuery(sql, new object[0]);
-		}
-
-		/// <summary>The same, with parameters given as name, value, name, value...</summary>
+		/// <summary>The rows of sql as a writable view, with parameters given as name, value, name, value...; null when no row came back.</summary>
 		public DataView DoQuery(string sql, params object[] nameValues)
 		{
 			DataTable table = new DataTable();

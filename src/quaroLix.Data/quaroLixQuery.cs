@@ -8,12 +8,10 @@ namespace quaroLix.Data
 	public class quaroLixQuery
 	{
 		protected readonly Query Query;
-		protected readonly object Culture;
 
 		public quaroLixQuery(Query query, object culture)
 		{
 			Query = query;
-			Culture = culture;
 		}
 
 		/// <summary>The title of a function in a culture; "" when there is none.</summary>

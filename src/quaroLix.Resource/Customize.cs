@@ -38,8 +38,6 @@ namespace quaroLix.Resource
 				{
 					if (control is Label) ((Label)control).Text = text;
 					else if (control is Button) ((Button)control).Text = text;
-					else if (control is LinkButton) ((LinkButton)control).Text = text;
-					else if (control is HyperLink) ((HyperLink)control).Text = text;
 					else if (control is CheckBox) ((CheckBox)control).Text = text;
 					else if (control is HtmlInputButton) ((HtmlInputButton)control).Value = text;
 				}
