@@ -224,7 +224,7 @@ namespace quaroLix.PM.Admin
 			{
 				for (int i=0;i<dgdQuery.Items.Count;i++)
 				{
-					string ttbCount =((TextBox)(dgdQuery.Items[i].Cells[2].Controls[1])).Text;
+					string ttbCount =((TextBox)(dgdQuery.Items[i].Cells[2].Controls[1])).Text.Trim();
 					string ttbTolerance =((TextBox)(dgdQuery.Items[i].Cells[3].Controls[1])).Text;
 					string ddlPMItemGroup =((DropDownList)dgdQuery.Items[i].Cells[4].Controls[1]).SelectedItem.Value;
 
@@ -383,10 +383,10 @@ namespace quaroLix.PM.Admin
 				dbSql.Values("RESOURCEID",this.dvQuery[i]["ResourceID"].ToString());
 
 				dbSql.Values("BASEDATE",CorrectDate(ttbDate));
-				// ttbCount is never blank here, because SaveToDataView stores 0 for a blank count.
-				// A count above 0 turns the base on. Otherwise every counter is written as 0 and
-				// the item group is left empty.
-				if (System.Convert.ToInt32(ttbCount)> 0)
+				// ttbCount is blank on the rows of pages never shown, which SaveToDataView does not
+				// fill. A count above 0 turns the base on. Otherwise, blank included, every counter
+				// is written as 0 and the item group is left empty.
+				if (ttbCount != "" && System.Convert.ToInt32(ttbCount)> 0)
 				{
 					dbSql.Values("RUNBASE","Y");
 					dbSql.Values("PMCOUNT",ttbCount);

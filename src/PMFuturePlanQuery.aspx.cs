@@ -632,7 +632,7 @@ namespace quaroLix.PM.Admin
 			{
 				try 
 				{
-					Convert.ToDouble(ttbQueryPeriod.Text.Trim());
+					Convert.ToInt32(ttbQueryPeriod.Text.Trim());
 				}
 				catch (FormatException) 
 				{

@@ -433,22 +433,22 @@ namespace quaroLix.PM.Admin
 							sql+= " WHERE ItemName =N'" + Query.SqlValue(itemname) +"'";
 							dvQuery = oSysQuery.DoQuery(sql);
 
-							// Spec limits are compared as integers, and both bounds are inclusive.
+							// Spec limits are compared as decimals, and both bounds are inclusive.
 							// For example, LOWSPEC 10 and UPSPEC 20 accept 10 through 20. CHAR
 							// items are never checked, and only the limits that are set apply.
 							if(dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["LOWSPEC"].ToString() != "" && dvQuery[0]["UPSPEC"].ToString() != "")
 							{
-								if(Convert.ToInt32(dvQuery[0]["LOWSPEC"]) > Convert.ToInt32(itemvalue)|| Convert.ToInt32(itemvalue) >Convert.ToInt32(dvQuery[0]["UPSPEC"]))
+								if(Convert.ToDecimal(dvQuery[0]["LOWSPEC"]) > Convert.ToDecimal(itemvalue)|| Convert.ToDecimal(itemvalue) >Convert.ToDecimal(dvQuery[0]["UPSPEC"]))
 									throw new Exception(oSysQuery.GetMessageString("ERR-00016",disItemName));			
 							}
 							else if(dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["LOWSPEC"].ToString() != "" )
 							{
-								if(Convert.ToInt32(dvQuery[0]["LOWSPEC"]) > Convert.ToInt32(itemvalue))
+								if(Convert.ToDecimal(dvQuery[0]["LOWSPEC"]) > Convert.ToDecimal(itemvalue))
 									throw new Exception(oSysQuery.GetMessageString("ERR-00016",disItemName));			
 							}
 							else if(dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["UPSPEC"].ToString() != "" )
 							{
-								if(Convert.ToInt32(itemvalue) >Convert.ToInt32(dvQuery[0]["UPSPEC"]))
+								if(Convert.ToDecimal(itemvalue) >Convert.ToDecimal(dvQuery[0]["UPSPEC"]))
 									throw new Exception(oSysQuery.GetMessageString("ERR-00016",disItemName));			
 							}
 

@@ -415,7 +415,7 @@ namespace quaroLix.PM.Admin
                             //test item 规格
                             if (dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["LOWSPEC"].ToString() != "" && dvQuery[0]["UPSPEC"].ToString() != "")
                             {
-                                if ((Convert.ToInt32(dvQuery[0]["LOWSPEC"]) > Convert.ToInt32(ItemValue)) || Convert.ToInt32(ItemValue) > Convert.ToInt32(dvQuery[0]["UPSPEC"]))
+                                if ((Convert.ToDecimal(dvQuery[0]["LOWSPEC"]) > Convert.ToDecimal(ItemValue)) || Convert.ToDecimal(ItemValue) > Convert.ToDecimal(dvQuery[0]["UPSPEC"]))
                                 {
                                     throw new Exception(oSysQuery.GetMessageString("ERR-00016", strMsg));
                                 }
@@ -425,7 +425,7 @@ namespace quaroLix.PM.Admin
                                 // Only a lower limit is set here, so only the minimum is checked.
                                 if (dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["LOWSPEC"].ToString() != "")
                                 {
-                                    if (Convert.ToInt32(dvQuery[0]["LOWSPEC"]) > Convert.ToInt32(ItemValue))
+                                    if (Convert.ToDecimal(dvQuery[0]["LOWSPEC"]) > Convert.ToDecimal(ItemValue))
                                         throw new Exception(oSysQuery.GetMessageString("ERR-00016", strMsg));
                                 }
                                 else
@@ -434,7 +434,7 @@ namespace quaroLix.PM.Admin
                                     // for CHAR items, any value is accepted.
                                     if (dvQuery[0]["DATATYPE"].ToString().ToUpper() != "CHAR" && dvQuery[0]["UPSPEC"].ToString() != "")
                                     {
-                                        if (Convert.ToInt32(ItemValue) > Convert.ToInt32(dvQuery[0]["UPSPEC"]))
+                                        if (Convert.ToDecimal(ItemValue) > Convert.ToDecimal(dvQuery[0]["UPSPEC"]))
                                         {
                                             throw new Exception(oSysQuery.GetMessageString("ERR-00016", strMsg));
                                         }

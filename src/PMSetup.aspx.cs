@@ -1652,9 +1652,9 @@ namespace quaroLix.PM.Admin
 
 				// The first conversion exists only to raise FormatException for non-numbers. That
 				// exception is turned into the format message below.
-				Convert.ToDecimal(((TextBox)e.Item.Cells[cstTolerance].Controls[1]).Text);
+				Convert.ToInt32(((TextBox)e.Item.Cells[cstTolerance].Controls[1]).Text);
 				// Zero is an allowed tolerance. Negative values are rejected.
-				if(Convert.ToDecimal(((TextBox)e.Item.Cells[cstTolerance].Controls[1]).Text) < 0)
+				if(Convert.ToInt32(((TextBox)e.Item.Cells[cstTolerance].Controls[1]).Text) < 0)
 					throw new Exception(Query.GetMessageString("ERR-00002",_UIFace.GetFaceString("colTolerance")));
 			}
 			catch(FormatException)

@@ -144,8 +144,11 @@ namespace PM.Tests
 			b.PostBack("dgdQuery$ctl01$ctl01");
 			Assert.Equal("Saved successfully. ", Save(b, "7", "2", "CBG"));
 			Assert.Equal("5\t1\n7\t2", Browser.Sql("SELECT PMCOUNT,TOLERANCECOUNT FROM MES_PM_BASE WHERE RESOURCEID LIKE 'CSAVE%' ORDER BY RESOURCEID"));
-			Assert.Equal("Saved successfully. ", Save(b, "", "", "CBG"));
+			PMBaseTests.MoreMachines("CSAVE");
+			b.Click("btnQuery");
+			Assert.Equal("Saved successfully. ", Save(b, " ", "", "CBG"));
 			Assert.Equal("N\t0\t3", Browser.Sql("SELECT RUNBASE,PMCOUNT,TAG FROM MES_PM_BASE WHERE RESOURCEID = 'CSAVEA'"));
+			Assert.Equal("10\tN", Browser.Sql("SELECT COUNT(*),MAX(RUNBASE) FROM MES_PM_BASE WHERE RESOURCEID LIKE 'CSAVEX%'"));
 			Assert.Equal("Y\t5\t2", Browser.Sql("SELECT RUNBASE,PMCOUNT,TAG FROM MES_PM_BASE_HIST WHERE RESOURCEID = 'CSAVEA' ORDER BY TAG DESC LIMIT 1"));
 		}
 

@@ -79,7 +79,7 @@ namespace PM.Tests
 			b.Click(row.Groups[1].Value, "Enter");
 			Assert.EndsWith("/PMRunBaseEnterModify.aspx", b.Url);
 			Assert.Contains("value=\"130\"", b.Page);
-			Assert.Equal("Saved successfully. ", PMPlanModifyTests.Save(b, "5", "10"));
+			Assert.Equal("Saved successfully. ", PMPlanModifyTests.Save(b, "5.5", "10"));
 			Assert.Equal("FINISH\tY\t100\t130", Browser.Sql("SELECT PMSTATUS, RUNBASE, PMCOUNT, ACCUMULATECOUNT FROM MES_PM_HIST WHERE RESOURCENAME = 'RBTOOL'"));
 			Assert.Equal("3\t0\t" + DateTime.Today.ToString("yyyy/MM/dd"), Browser.Sql("SELECT PMTOTALCOUNT, ACCUMULATECOUNT, LEFT(LASTPMDATE, 10) FROM MES_PM_BASE WHERE RESOURCEID = 'RBT1'"));
 			Assert.Equal("IDLE\t5", Browser.Sql("SELECT CURRENTSTATE, TAG FROM MES_TOOL_MAST WHERE TOOLNAME = 'RBTOOL'"));

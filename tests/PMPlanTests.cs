@@ -137,10 +137,10 @@ namespace PM.Tests
 			Assert.EndsWith("/PMPlanModify.aspx", b.Url);
 			Assert.Contains("value=\"PLFIN\"", b.Page);
 			Assert.Contains(">PLOIL</td>", b.Page);
-			Assert.Equal("Saved successfully. ", Save(b, "5", "10"));
+			Assert.Equal("Saved successfully. ", Save(b, "5.5", "10"));
 			Assert.Matches("name=\"btnSave\"[^>]*disabled=\"disabled\"", b.Page);
 			Assert.Equal("FINISH\tdone", Browser.Sql("SELECT PMSTATUS, DESCR FROM MES_PM_HIST WHERE RESOURCENAME = 'PLFIN'"));
-			Assert.Equal("PLLOOK 0 \nPLNOTE 1 n\nPLOIL 1 5\nPLOIL 2 10", Browser.Sql("SELECT D.ITEMNAME, D.SAMPLESEQ, D.ITEMVALUE FROM MES_PM_HIST_DETAIL D JOIN MES_PM_HIST H ON H.PM_HIST_SID = D.PM_HIST_SID WHERE H.RESOURCENAME = 'PLFIN' ORDER BY D.ITEMNAME, D.SAMPLESEQ").Replace("\t", " "));
+			Assert.Equal("PLLOOK 0 \nPLNOTE 1 n\nPLOIL 1 5.5\nPLOIL 2 10", Browser.Sql("SELECT D.ITEMNAME, D.SAMPLESEQ, D.ITEMVALUE FROM MES_PM_HIST_DETAIL D JOIN MES_PM_HIST H ON H.PM_HIST_SID = D.PM_HIST_SID WHERE H.RESOURCENAME = 'PLFIN' ORDER BY D.ITEMNAME, D.SAMPLESEQ").Replace("\t", " "));
 			Assert.Equal(Day(5) + " " + Day(7) + " " + Day(9), Plans("PLFIN"));
 			Assert.Equal("4\t" + DateTime.Today.ToString("yyyy/MM/dd"), Browser.Sql("SELECT PMTOTALCOUNT, LEFT(LASTPMDATE, 10) FROM MES_PM_BASE WHERE RESOURCEID = 'PLFIN'"));
 			Assert.Equal("IDLE\t2", Browser.Sql("SELECT CURRENTSTATE, TAG FROM MES_EQP_EQP WHERE EQUIPMENT = 'PLFIN'"));

@@ -98,7 +98,7 @@ namespace PM.Tests
 		[Theory]
 		[InlineData("SUR1", "1", "SUR10 has no PM base date.")]
 		[InlineData("SUR2", "", "Tolerance is required and cannot contain spaces.")]
-		[InlineData("SUR3", "x", "Tolerance is not a valid value.")]
+		[InlineData("SUR3", "1.5", "Tolerance is not a valid value.")]
 		[InlineData("SUR4", "-1", "Tolerance cannot be less than 0.")]
 		[InlineData("SUR5", "1", "No resource was found.")]
 		public void BadSetupsAreRefused(string group, string tolerance, string message)
@@ -168,7 +168,7 @@ namespace PM.Tests
 		}
 
 		[Theory]
-		[InlineData("x", "Days Ahead is not a valid value.")]
+		[InlineData("7.5", "Days Ahead is not a valid value.")]
 		[InlineData("-1", "Days Ahead cannot be less than 0.")]
 		public void BadDayCountsAreRefused(string days, string message)
 		{
