@@ -567,8 +567,10 @@ namespace quaroLix.PM.Admin
 					int dvIndex = dvQuery.Table.Rows.IndexOf(itemRows[i]);
 
 					TextBox ctl = (TextBox)dgdQuery.Items[i].Cells[2].Controls[1];
-					// The raw text is stored unvalidated here; ChkAllData checks it afterwards.
-					dvQuery.Table.Rows[dvIndex]["BASEDATE"] = ctl.Text;
+					// A valid date is stored in the form CorrectDate gives, as the save loop writes it,
+					// so no row moves in a view sorted by it; ChkAllData refuses any other text.
+					string baseDate = CorrectDate(ctl.Text);
+					dvQuery.Table.Rows[dvIndex]["BASEDATE"] = baseDate == "-1" ? ctl.Text : baseDate;
 				}
 
 				dvQuery.Table.AcceptChanges();

@@ -242,6 +242,7 @@ namespace quaroLix.PM.Admin
 			try
 			{
 				Session["PMItemName"]=ttbItemName.Text.Trim();
+				Session["PMItemCurrPage"]=null;
 				QueryData();
 			}
 			catch (Exception ce)
@@ -303,8 +304,8 @@ namespace quaroLix.PM.Admin
 				   throw new Exception(oSysQuery.GetMessageString("INF-00001"));
 			   }
 			   dgdQuery.DataSource=dvQuery;
-			   // A new search starts at the first page. Page_Load may still override this from
-			   // Session["PMItemCurrPage"] afterward.
+			   // A new search starts at the first page, and btnQuery_Click forgets the remembered
+			   // page. Only a first visit restores Session["PMItemCurrPage"] afterward.
 			   dgdQuery.CurrentPageIndex=0;
 			   dgdQuery.DataBind();
 		     }

@@ -636,9 +636,10 @@ namespace quaroLix.PM.Admin
 				dr["TAG"]="1";
 				dr["MOD"]="A";
 				// The new row is inserted at index 0 and edited as item 0, so the grid has to show
-				// the first page.
+				// the first page of the unsorted view.
 				if(dgdQuery.Items.Count>0)
 					dgdQuery.CurrentPageIndex=0;
+				dvQuery.Sort="";
 				dvQuery.Table.Rows.InsertAt(dr,0);
 				dvQuery.Table.AcceptChanges();
 				dgdQuery.DataSource=dvQuery;

@@ -788,6 +788,7 @@ namespace quaroLix.PM.Admin
 			// new page.
 			dgdQuery.EditItemIndex = -1;
 			dgdQuery.CurrentPageIndex = e.NewPageIndex;
+			this.dgdQuery.DataSource = dvQuery ;
 			this.dgdQuery.DataBind();
 		}
 		#endregion

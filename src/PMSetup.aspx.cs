@@ -248,10 +248,12 @@ namespace quaroLix.PM.Admin
 				ndr["TAG"]					= "1";
 				ndr["Mod"]					= "A";
 
-				// The new row goes in at index 0, so it is only visible on the first page.
+				// The new row goes in at index 0, so it is only visible on the first page of the
+				// unsorted view.
 				if(this.dgdQuery.Items.Count > 0)
 					this.dgdQuery.CurrentPageIndex = 0;
 				
+				dvQuery.Sort = "";
 				dvQuery.Table.Rows.InsertAt(ndr,0);
 				// AcceptChanges keeps the inserted row from being treated as pending by later
 				// DataView operations. The grid's edit index 0 then points at it.

@@ -39,8 +39,9 @@ namespace PM.Tests
 			Browser b = Queried("PMBase.aspx", "BSAVE");
 			Assert.Contains("<td>BSAVEA</td>", b.Page);
 			Assert.Contains("<td>BSAVEB</td>", b.Page);
-			Assert.Equal("Saved successfully. ", Save(b, "2026/01/05", ""));
-			Assert.Equal("EQP\t2026/01/05\tN\t1\nEQP\t\tN\t1", Browser.Sql("SELECT RESOURCETYPE,BASEDATE,RUNBASE,TAG FROM MES_PM_BASE WHERE RESOURCEID LIKE 'BSAVE%' ORDER BY RESOURCEID"));
+			b.PostBack("dgdQuery$ctl01$ctl01");
+			Assert.Equal("Saved successfully. ", Save(b, "1/5/2026", "2026/01/03"));
+			Assert.Equal("EQP\t2026/01/05\tN\t1\nEQP\t2026/01/03\tN\t1", Browser.Sql("SELECT RESOURCETYPE,BASEDATE,RUNBASE,TAG FROM MES_PM_BASE WHERE RESOURCEID LIKE 'BSAVE%' ORDER BY RESOURCEID"));
 			Assert.Contains("value=\"2026/01/05\"", b.Page);
 			Assert.Equal("Saved successfully. ", Save(b, "2026-4-5", "2026/03/01"));
 			Assert.Equal("2026/04/05\t2\n2026/03/01\t2", Browser.Sql("SELECT BASEDATE,TAG FROM MES_PM_BASE WHERE RESOURCEID LIKE 'BSAVE%' ORDER BY RESOURCEID"));

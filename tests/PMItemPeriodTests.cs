@@ -86,6 +86,10 @@ namespace PM.Tests
 			Assert.Contains("value=\"ITLIST10\"", b.Page);
 			b.Post(new Dictionary<string, string> { { "ttbDescription", "edited" }, { "ttbSampleSize", "1" }, { "ttbDisplayMsg", "m" }, { "btnSave", "x" } });
 			Assert.Equal("edited\t2", Browser.Sql("SELECT DESCR,TAG FROM MES_PM_ITEM WHERE ITEMNAME='ITLIST10'"));
+			b.Get("PMItem.aspx");
+			b.Post(new Dictionary<string, string> { { "ttbItemName", "itlist" }, { "btnQuery", "Query" } });
+			b.PostBack("dgdQuery$ctl01$ctl00");
+			Assert.Contains("<td>ITLIST00</td>", b.Page);
 		}
 
 		[Fact]
@@ -135,8 +139,9 @@ namespace PM.Tests
 			Assert.Equal("3M\t1", Browser.Sql("SELECT PERIODCODE,TAG FROM MES_PM_PERIOD_HIST WHERE PERIODNAME='PDA1'"));
 			b.Click("dgdQuery$ctl02$ctl00", "Delete");
 			Assert.Equal("An active record cannot be deleted.", b.Text("lblStatus"));
+			b.PostBack("dgdQuery$ctl01$ctl01");
 			b.Click("btnAdd", "Add");
-			Save(b, "ctl02", "PDA2", "1", "D", "rbtDisable");
+			Assert.Equal("Added successfully. PDA2", Save(b, "ctl02", "PDA2", "1", "D", "rbtDisable"));
 			b.Click("dgdQuery$ctl02$ctl00", "Delete");
 			Assert.Equal("Deleted successfully. PDA2", b.Text("lblStatus"));
 			Assert.Equal("PDA1", Browser.Sql("SELECT PERIODNAME FROM MES_PM_PERIOD WHERE PERIODNAME LIKE 'PDA%'"));

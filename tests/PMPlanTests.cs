@@ -54,12 +54,14 @@ namespace PM.Tests
 		[Fact]
 		public void ListDisablesPlansOutsideTheirWindow()
 		{
-			Resource("PLLIST", "PLAN", "RUN", 0, 7);
+			Resource("PLLIST", "PLAN", "RUN", 0, 7, 14, 21, 28, 35, 42, 49, 56, 63, 70);
 			Browser b = Listed("PLLIST");
 			Assert.Matches("name=\"dgdQuery\\$ctl02\\$ctl00\" value=\"Skip\" />", b.Page);
 			Assert.Matches("name=\"dgdQuery\\$ctl03\\$ctl00\" value=\"Skip\" disabled=\"disabled\"", b.Page);
 			Assert.Matches("name=\"dgdQuery\\$ctl03\\$btnExtend\"[^>]*disabled=\"disabled\"", b.Page);
 			Assert.Contains(">Period</a>", b.Page);
+			b.Pager("2");
+			Assert.Contains("<td>" + Day(70) + "</td>", b.Page);
 		}
 
 		[Theory]

@@ -36,10 +36,11 @@ namespace PM.Tests
 				{ "dgdQuery$ctl02$ddlModuleEdit", "ALM-PM" }, { "dgdQuery$ctl02$ddlAlarmTypeEdit", "AT-PMDUE" }, { "dgdQuery$ctl02$ctl01", "Save" } };
 		}
 
-		static Browser Add(string group, string tolerance)
+		static Browser Add(string group, string tolerance, string sort = null)
 		{
 			Browser b = Browser.SignedIn();
 			b.Get("PMSetup.aspx");
+			if (sort != null) b.PostBack(sort);
 			b.Click("btnAdd", "Add");
 			b.PostBack("dgdQuery$ctl02$ddlResourceTypeEdit", new Dictionary<string, string> { { "dgdQuery$ctl02$ddlResourceTypeEdit", "EQPGROUP" } });
 			b.PostBack("dgdQuery$ctl02$ddlModuleEdit", new Dictionary<string, string> { { "dgdQuery$ctl02$ddlModuleEdit", "ALM-PM" } });
@@ -60,7 +61,9 @@ namespace PM.Tests
 		{
 			DateTime past = DateTime.Today.AddMonths(-2).AddDays(3), future = DateTime.Today.AddDays(20);
 			Machines("SUADD", past.ToString("yyyy/MM/dd"), future.ToString("yyyy/MM/dd"));
-			Browser b = Add("SUADD", "3");
+			Machines("SUZERO", "2026/01/01");
+			Add("SUZERO", "0");
+			Browser b = Add("SUADD", "3", "dgdQuery$ctl01$ctl04");
 			Assert.Equal("Added successfully. ", b.Text("lblStatus"));
 			DateTime rolled = past.AddMonths(2);
 			Assert.Equal("SUADD0 " + Day(rolled.AddDays(-3)) + " " + Day(rolled) + " " + Day(rolled.AddDays(3)) + "\n" +
