@@ -48,6 +48,7 @@ namespace quaroLix.PM.Admin
 				if (!Query.ChkSysUserRight(User.Identity.Name,_freName))
 				{
 					Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 
@@ -756,6 +757,8 @@ namespace quaroLix.PM.Admin
 		private void dgdQuery_SortCommand(object source, DataGridSortCommandEventArgs e)
 		{
 			dgdQuery.EditItemIndex = -1;
+			// The page's edits are copied into dvQuery before sorting, as before paging.
+			SaveToDataView();
 
 			dvQuery.Sort = e.SortExpression;
 			dgdQuery.DataSource = dvQuery;

@@ -53,6 +53,7 @@ namespace quaroLix.PM.Admin
 				if (!Query.ChkSysUserRight(User.Identity.Name,_freName))
 				{
 					Response.Write("<script>window.open('"+ Request.ApplicationPath +"/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 				if(!IsPostBack)
@@ -927,10 +928,19 @@ namespace quaroLix.PM.Admin
 
 		private void dgdQuery_SortCommand(object source, System.Web.UI.WebControls.DataGridSortCommandEventArgs e)
 		{
-			dgdQuery.EditItemIndex=-1;
-			dvQuery.Sort =  e.SortExpression;
-			dgdQuery.DataSource=dvQuery;
-			dgdQuery.DataBind();
+			try
+			{
+				dgdQuery.EditItemIndex=-1;
+				// The page's edits are copied into dvQuery before sorting, as before paging.
+				SaveToDataView();
+				dvQuery.Sort =  e.SortExpression;
+				dgdQuery.DataSource=dvQuery;
+				dgdQuery.DataBind();
+			}
+			catch(Exception Exp)
+			{
+				Display.SetErrMessage(Exp.Message,lblStatus);
+			}
 		}
 
 		private void dgdQuery_ItemCreated(object sender, System.Web.UI.WebControls.DataGridItemEventArgs e)

@@ -52,6 +52,7 @@ namespace quaroLix.PM.Admin
 				if (!Query.ChkSysUserRight(User.Identity.Name, "PMFuturePlanQuery")) 
 				{
 					Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 				// Pressing Enter in the day-count box clicks the query button and cancels the
@@ -486,6 +487,10 @@ namespace quaroLix.PM.Admin
 						dvQuery.Table.AcceptChanges();
 						iCount ++;
 						k ++;
+						// A period code that does not move the date (a unit other than D, W, M or Y)
+						// gives its first date once.
+						if (GetPlanDate(iCount,dvStatus[i]["PERIODCODE"].ToString(),dtFirstDate.ToString()) == r["PLANDATE"].ToString())
+							break;
 					}
 				}
 				// Sorting by resource and then plan date groups each resource's repeats together.

@@ -76,7 +76,7 @@ namespace quaroLix.PM.Admin
 				oSysQuery=(Query) (Session["QueryObj"]); 
 				//--2.Check Right to use Function --
 				if(!oSysQuery.ChkSysUserRight (this.User.Identity .Name ,"PMGroup"))
-				{Response.Write("<script>window.open('" + Request.ApplicationPath +  "/Default.aspx','_top')</script>"); return ;}			
+				{Response.Write("<script>window.open('" + Request.ApplicationPath +  "/Default.aspx','_top')</script>"); Response.End(); return ;}			
 				//--3.set Function Name--
 				quaroLix.Data.quaroLixQuery quaroLixQuery1=new quaroLixQuery(oSysQuery,Session["CultureInfo"]);
 				string sFunName=quaroLixQuery1.GetFunName("PMGroup",Session["CultureInfo"].ToString());
@@ -190,6 +190,7 @@ namespace quaroLix.PM.Admin
 				//--Delete PMItemGroupItem--
 				sSql="SELECT * FROM MES_PM_ITEMGROUP_VER WHERE PM_ITEMGROUP_SID = '"+dvQuery[e.Item.DataSetIndex]["SID"].ToString()+"'";
 				dvPMItemGroupVer=oSysQuery.DoQuery (sSql);
+				if(dvPMItemGroupVer!=null)
 				foreach (DataRowView drv in dvPMItemGroupVer)
 				{
 					sSql="SELECT * FROM MES_PM_ITEMGROUP_ITEM WHERE PM_ITEMGROUP_VER_SID ='"+drv["PM_ITEMGROUP_VER_SID"].ToString() +"'";

@@ -123,6 +123,7 @@ namespace quaroLix.PM.Admin
                 if (!oSysQuery.ChkSysUserRight(User.Identity.Name, "PMGroup"))
                 {
                     Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+                    Response.End();
                     return;
                 }
 
@@ -700,10 +701,8 @@ namespace quaroLix.PM.Admin
                 string SubSql = "DELETE FROM MES_PM_ITEMGROUP_ITEM WHERE PM_ITEMGROUP_VER_SID='"
                     + WipReference.Query.SqlValue(ddlVer.SelectedItem.Value) + "'";
 
-                if (ltbAssignedItem.Items.Count > 0)
-                    oSysQuery.DoTransaction(strSql, SubSql);
-                else
-                    oSysQuery.DoTransaction(strSql);
+                // The stored items go with the version, whatever the list shows after unsaved unassigns.
+                oSysQuery.DoTransaction(strSql, SubSql);
 
                 string strResult = lblGroupName.Text + ":" + ttbGroupName.Text.Trim() + "-"
                     + lblEditVer.Text.ToLower() + ":" + ddlVer.SelectedItem.Text;
@@ -772,8 +771,9 @@ namespace quaroLix.PM.Admin
             {
                 if (ddlVer.SelectedIndex == -1) return;
 
-                //Save first
+                //Save first; a save that failed has shown its error, and nothing more is changed
                 btnSave_Click(btnSave, e);
+                if (lblStatus.BackColor == System.Drawing.Color.DarkRed) return;
 
                 string strDateTime = oSysQuery.GetStoreProc(STORE_PROC.CI_GETTIMESTAMP);
 
@@ -1190,8 +1190,9 @@ namespace quaroLix.PM.Admin
             {
                 if (ddlVer.SelectedIndex == -1) return;
 
-                //Save first
+                //Save first; a save that failed has shown its error, and nothing more is changed
                 btnSave_Click(btnSave, e);
+                if (lblStatus.BackColor == System.Drawing.Color.DarkRed) return;
 
                 string strDateTime = oSysQuery.GetStoreProc(STORE_PROC.CI_GETTIMESTAMP);
 

@@ -45,6 +45,7 @@ namespace quaroLix.PM.Admin
 	           // Users without the PMItem right are sent to the top-level default page, and
 	           // loading stops here.
 	           Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+	           Response.End();
 	           return;
 			 }
  
@@ -72,11 +73,12 @@ namespace quaroLix.PM.Admin
 			else  dgdQuery.DataSource=dvQuery;
 
 			// Restores the page the user last paged to. If the list has since shrunk, for example
-			// a saved index of 3 with a PageCount of 2, it falls back to the last page, index 1.
+			// a saved index of 3 with a PageCount of 2, it falls back to the last page, index 1,
+			// or to index 0 when no row is left.
 			if(Session["PMItemCurrPage"]!=null)
 			  if(Convert.ToInt32(Session["PMItemCurrPage"].ToString())<dgdQuery.PageCount)
 			        dgdQuery.CurrentPageIndex=Convert.ToInt32(Session["PMItemCurrPage"].ToString());
-			  else dgdQuery.CurrentPageIndex=dgdQuery.PageCount-1;
+			  else dgdQuery.CurrentPageIndex=Math.Max(dgdQuery.PageCount-1,0);
 			// The first load bound page 0 before the remembered page was set, so it is bound again.
 			if(!IsPostBack) dgdQuery.DataBind();
 		  }

@@ -53,6 +53,7 @@ namespace quaroLix.PM.Admin {
 				if(! oSysQuery.ChkSysUserRight(User.Identity.Name,"PMItem"))
 				{
 					Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}				
 				DelConfirmStr = oSysQuery.GetMessageString("ANS-00002");
@@ -359,15 +360,17 @@ namespace quaroLix.PM.Admin {
 				oMesItem["DCFLAG"] = "T";
 			else 	
 				oMesItem["DCFLAG"] = "F";
-			// Enabling sets ACTIVEFLAG to "T", but disabling here leaves ACTIVEFLAG unchanged,
-			// while InsertSetup sets it to "F".
+			// ACTIVEFLAG follows the status, as in InsertSetup, so a disabled item can be deleted.
 			if (this.rbtEnable.Checked) 
 			{
 				oMesItem["STATUS"] = "Enable";
 				oMesItem["ACTIVEFLAG"] = "T";
 			}			
 			else 		
+			{
 				oMesItem["STATUS"] = "Disable";
+				oMesItem["ACTIVEFLAG"] = "F";
+			}
 
 			// The tag is stored as IncreaseTag of the loaded tag, and btnSave_Click applies the
 			// same step to ttbTag after the transaction so that the page and the row stay in step.

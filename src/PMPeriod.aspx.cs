@@ -51,6 +51,7 @@ namespace quaroLix.PM.Admin
 				if(!oSysQuery.ChkSysUserRight(User.Identity.Name, "PMPeriod"))
 				{	
 					Response.Write("<script>window.open('"+Request.ApplicationPath+"/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 
@@ -503,16 +504,18 @@ namespace quaroLix.PM.Admin
 				cRec["PERIODNAME"]=tbPeriodName.Text;
 				cRec["PERIODCODE"]=tbPeriodValue.Text.Trim()+ddlPeriodCode.SelectedItem.Value;
 				cRec["DESCR"]=tbDescription.Text;				
-				// Choosing Disable changes only STATUS. ACTIVEFLAG is left as it was, so a row
-				// that was once active stays undeletable. The cached row below follows the same
-				// rule.
+				// ACTIVEFLAG follows the status, as on insert, so a disabled period can be deleted.
+				// The cached row below follows the same rule.
 				if(rbtStatus.Checked)
 				{
 					cRec["STATUS"]="Enable";	
 					cRec["ACTIVEFLAG"]="T";		
 				}
 				else
+				{
 					cRec["STATUS"]="Disable";	
+					cRec["ACTIVEFLAG"]="F";		
+				}
 						
 				
 				arrPara.AddRange(cRec.GetUpdateSqls(User.Identity.Name, tagSp));
@@ -543,6 +546,7 @@ namespace quaroLix.PM.Admin
 				else
 				{
 					dvQuery[e.Item.DataSetIndex]["STATUS"]="Disable";
+					dvQuery[e.Item.DataSetIndex]["ACTIVEFLAG"]="F";
 				}
 				// The cached tag is moved forward with IncreaseTag so the next save from this grid
 				// passes the check.

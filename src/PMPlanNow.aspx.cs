@@ -39,6 +39,7 @@ namespace quaroLix.PM.Admin
 				if (!Query.ChkSysUserRight(User.Identity.Name, "PMPlanNow"))
 				{
 					Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 				_freTitle = GetFunName("PMPlanNow", CultureName);

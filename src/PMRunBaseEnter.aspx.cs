@@ -34,6 +34,7 @@ namespace quaroLix.PM.Admin
 				if (!Query.ChkSysUserRight(User.Identity.Name, "PMRunBaseEnter"))
 				{
 					Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 				_freTitle = GetFunName("PMRunBaseEnter", CultureName);

@@ -120,10 +120,11 @@ namespace quaroLix.PM.Admin
 			try
 			{
 				// Users without the PMSetup right are sent to the top-level default page, and the
-				// rest of the load is skipped.
+				// request ends there, so no grid command of theirs runs.
 				if(!Query.ChkSysUserRight(User.Identity.Name,"PMSetup"))
 				{
 					Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 				DelConfirmStr = Query.GetMessageString("ANS-00002");
@@ -877,6 +878,9 @@ namespace quaroLix.PM.Admin
 					// values being replaced.
 					DataView dv = Query.DoQuery("SELECT * FROM MES_PM_SETUP "
 						+"WHERE PM_SETUP_SID = '" + Query.SqlValue(dvQuery[e.Item.DataSetIndex]["PM_SETUP_SID"].ToString())+"'");
+					// A setup that another user deleted meanwhile is gone.
+					if (dv == null)
+						throw new Exception(Query.GetMessageString("WRN-00001"));
 					
 					r3 = new xRec();
 					r3["PM_SETUP_SID"]			=	dv[0]["PM_SETUP_SID"].ToString();
@@ -1051,6 +1055,7 @@ namespace quaroLix.PM.Admin
 				{
 					ddlALMType.DataSource = null;
 					ddlALMType.DataBind();
+					ddlALMType.Items.Clear();
 				}
 			}
 			catch(Exception Err)

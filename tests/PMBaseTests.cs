@@ -46,7 +46,8 @@ namespace PM.Tests
 			Assert.Equal("Saved successfully. ", Save(b, "2026-4-5", "2026/03/01"));
 			Assert.Equal("2026/04/05\t2\n2026/03/01\t2", Browser.Sql("SELECT BASEDATE,TAG FROM MES_PM_BASE WHERE RESOURCEID LIKE 'BSAVE%' ORDER BY RESOURCEID"));
 			Assert.Equal("2026/01/05\t1", Browser.Sql("SELECT BASEDATE,TAG FROM MES_PM_BASE_HIST WHERE RESOURCEID = 'BSAVEA'"));
-			b.PostBack("dgdQuery$ctl01$ctl01");
+			b.PostBack("dgdQuery$ctl01$ctl01", new Dictionary<string, string> { { "dgdQuery$ctl02$ttbBaseDate", "2026/06/01" } });
+			Assert.Contains("value=\"2026/06/01\"", b.Page);
 			Assert.Equal("Saved successfully. ", Save(b, "2026/05/01", "2026/04/05"));
 			Assert.Equal("2026/04/05\n2026/05/01", Browser.Sql("SELECT BASEDATE FROM MES_PM_BASE WHERE RESOURCEID LIKE 'BSAVE%' ORDER BY RESOURCEID"));
 		}
@@ -142,15 +143,16 @@ namespace PM.Tests
 			Assert.Equal("Saved successfully. ", Save(b, "5", "1", "CBG"));
 			Assert.Equal("Y\t5\t1\tCBG\tALM-PM\tAT-PMDUE\t1\nN\t0\t0\t\tALM-EQP\tAT-EQPDOWN\t1",
 				Browser.Sql("SELECT RUNBASE,PMCOUNT,TOLERANCECOUNT,PM_ITEMGROUP_SID,SEC_RIGHT_SID,ALM_TYPE_SID,TAG FROM MES_PM_BASE WHERE RESOURCEID LIKE 'CSAVE%' ORDER BY RESOURCEID"));
-			b.PostBack("dgdQuery$ctl01$ctl01");
+			b.PostBack("dgdQuery$ctl01$ctl01", new Dictionary<string, string> { { "dgdQuery$ctl02$ttbCount", "6" } });
+			Assert.Contains("value=\"6\"", b.Page);
 			Assert.Equal("Saved successfully. ", Save(b, "7", "2", "CBG"));
-			Assert.Equal("5\t1\n7\t2", Browser.Sql("SELECT PMCOUNT,TOLERANCECOUNT FROM MES_PM_BASE WHERE RESOURCEID LIKE 'CSAVE%' ORDER BY RESOURCEID"));
+			Assert.Equal("6\t1\n7\t2", Browser.Sql("SELECT PMCOUNT,TOLERANCECOUNT FROM MES_PM_BASE WHERE RESOURCEID LIKE 'CSAVE%' ORDER BY RESOURCEID"));
 			PMBaseTests.MoreMachines("CSAVE");
 			b.Click("btnQuery");
 			Assert.Equal("Saved successfully. ", Save(b, " ", "", "CBG"));
 			Assert.Equal("N\t0\t3", Browser.Sql("SELECT RUNBASE,PMCOUNT,TAG FROM MES_PM_BASE WHERE RESOURCEID = 'CSAVEA'"));
 			Assert.Equal("10\tN", Browser.Sql("SELECT COUNT(*),MAX(RUNBASE) FROM MES_PM_BASE WHERE RESOURCEID LIKE 'CSAVEX%'"));
-			Assert.Equal("Y\t5\t2", Browser.Sql("SELECT RUNBASE,PMCOUNT,TAG FROM MES_PM_BASE_HIST WHERE RESOURCEID = 'CSAVEA' ORDER BY TAG DESC LIMIT 1"));
+			Assert.Equal("Y\t6\t2", Browser.Sql("SELECT RUNBASE,PMCOUNT,TAG FROM MES_PM_BASE_HIST WHERE RESOURCEID = 'CSAVEA' ORDER BY TAG DESC LIMIT 1"));
 		}
 
 		[Theory]

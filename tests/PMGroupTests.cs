@@ -83,6 +83,10 @@ namespace PM.Tests
 			Assert.Equal("0", Browser.Sql("SELECT COUNT(*) FROM MES_PM_ITEMGROUP_VER WHERE PM_ITEMGROUP_SID='DG1'"));
 			Assert.Equal("0", Browser.Sql("SELECT COUNT(*) FROM MES_PM_ITEMGROUP_ITEM WHERE PM_ITEMGROUP_VER_SID='DG1V'"));
 			Assert.DoesNotContain("<td>DELGROUP1</td>", b.Page);
+			Browser.Sql("INSERT INTO MES_PM_ITEMGROUP (PM_ITEMGROUP_SID,GROUPNAME,CURRENTVERSION,TAG) VALUES ('DG3','DELGROUP3',1,1);");
+			Query(b, "DELGROUP3");
+			b.Click("dgdQuery$ctl02$ctl00", "Delete");
+			Assert.Equal("0", Browser.Sql("SELECT COUNT(*) FROM MES_PM_ITEMGROUP WHERE PM_ITEMGROUP_SID='DG3'"));
 		}
 
 		[Fact]

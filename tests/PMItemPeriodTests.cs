@@ -30,9 +30,9 @@ namespace PM.Tests
 			Assert.Equal("Added successfully. ", b.Text("lblStatus"));
 			Assert.Equal("Enable\tT\tT\tNUMBER\t2\t10\t1\t1", Browser.Sql("SELECT STATUS,ACTIVEFLAG,DCFLAG,DATATYPE,SAMPLESIZE,UPSPEC,LOWSPEC,TAG FROM MES_PM_ITEM WHERE ITEMNAME='ITADD'"));
 			b.Post(new Dictionary<string, string> { { "ttbDescription", "one" }, { "btnSave", "x" } });
-			b.Post(new Dictionary<string, string> { { "ttbDescription", "two" }, { "btnSave", "x" } });
+			b.Post(new Dictionary<string, string> { { "ttbDescription", "two" }, { "Status", "rbtDisable" }, { "btnSave", "x" } });
 			Assert.Equal("Saved successfully. ", b.Text("lblStatus"));
-			Assert.Equal("two\t3", Browser.Sql("SELECT DESCR,TAG FROM MES_PM_ITEM WHERE ITEMNAME='ITADD'"));
+			Assert.Equal("two\tDisable\tF\t3", Browser.Sql("SELECT DESCR,STATUS,ACTIVEFLAG,TAG FROM MES_PM_ITEM WHERE ITEMNAME='ITADD'"));
 			Assert.Equal("1\t\n2\tone", Browser.Sql("SELECT TAG,DESCR FROM MES_PM_ITEM_HIST WHERE ITEMNAME='ITADD' ORDER BY TAG"));
 			b.Click("btnAdd");
 			Assert.DoesNotContain("value=\"ITADD\"", b.Page);
@@ -135,16 +135,16 @@ namespace PM.Tests
 			Assert.Equal("3M\tEnable\tT\t1", Browser.Sql("SELECT PERIODCODE,STATUS,ACTIVEFLAG,TAG FROM MES_PM_PERIOD WHERE PERIODNAME='PDA1'"));
 			b.Click("dgdQuery$ctl02$ctl01", "Edit");
 			Assert.Equal("Saved successfully. PDA1", Save(b, "ctl02", "PDA1", "6", "W", "rbtDisable"));
-			Assert.Equal("6W\tDisable\tT\t2", Browser.Sql("SELECT PERIODCODE,STATUS,ACTIVEFLAG,TAG FROM MES_PM_PERIOD WHERE PERIODNAME='PDA1'"));
+			Assert.Equal("6W\tDisable\tF\t2", Browser.Sql("SELECT PERIODCODE,STATUS,ACTIVEFLAG,TAG FROM MES_PM_PERIOD WHERE PERIODNAME='PDA1'"));
 			Assert.Equal("3M\t1", Browser.Sql("SELECT PERIODCODE,TAG FROM MES_PM_PERIOD_HIST WHERE PERIODNAME='PDA1'"));
-			b.Click("dgdQuery$ctl02$ctl00", "Delete");
-			Assert.Equal("An active record cannot be deleted.", b.Text("lblStatus"));
 			b.PostBack("dgdQuery$ctl01$ctl01");
 			b.Click("btnAdd", "Add");
-			Assert.Equal("Added successfully. PDA2", Save(b, "ctl02", "PDA2", "1", "D", "rbtDisable"));
+			Assert.Equal("Added successfully. PDA2", Save(b, "ctl02", "PDA2", "1", "D"));
 			b.Click("dgdQuery$ctl02$ctl00", "Delete");
-			Assert.Equal("Deleted successfully. PDA2", b.Text("lblStatus"));
-			Assert.Equal("PDA1", Browser.Sql("SELECT PERIODNAME FROM MES_PM_PERIOD WHERE PERIODNAME LIKE 'PDA%'"));
+			Assert.Equal("An active record cannot be deleted.", b.Text("lblStatus"));
+			b.Click("dgdQuery$ctl03$ctl00", "Delete");
+			Assert.Equal("Deleted successfully. PDA1", b.Text("lblStatus"));
+			Assert.Equal("PDA2", Browser.Sql("SELECT PERIODNAME FROM MES_PM_PERIOD WHERE PERIODNAME LIKE 'PDA%'"));
 		}
 
 		[Fact]

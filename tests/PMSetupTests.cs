@@ -81,6 +81,12 @@ namespace PM.Tests
 			Assert.StartsWith("SUADD0 " + Day(rolled.AddDays(-5)), Plans("SUADD"));
 
 			string setup = Browser.Sql("SELECT PM_SETUP_SID FROM MES_PM_SETUP WHERE RESOURCEID = 'SUADD'");
+			string setups = Browser.Sql("SELECT COUNT(*) FROM MES_PM_SETUP");
+			Browser guest = Browser.SignedIn("GUEST");
+			guest.Get("PMSetup.aspx");
+			guest.Click("btnQuery", "Query");
+			guest.Click("dgdQuery$ctl02$ctl00", "Delete");
+			Assert.Equal(setups, Browser.Sql("SELECT COUNT(*) FROM MES_PM_SETUP"));
 			b.Click("dgdQuery$ctl02$ctl00", "Delete");
 			Assert.Equal("Deleted successfully. ", b.Text("lblStatus"));
 			Assert.Equal("0\t0", Browser.Sql("SELECT (SELECT COUNT(*) FROM MES_PM_SETUP WHERE PM_SETUP_SID = '" + setup + "'), (SELECT COUNT(*) FROM MES_PM_PLAN WHERE PM_SETUP_SID = '" + setup + "')"));
@@ -118,19 +124,20 @@ namespace PM.Tests
 	{
 		static PMFuturePlanQueryTests()
 		{
-			Browser.Sql("INSERT INTO MES_PM_PERIOD (PM_PERIOD_SID,PERIODNAME,PERIODCODE,STATUS,ACTIVEFLAG,TAG) VALUES ('FUP1','FUTENDAYS','10D','Enable','T',1);" +
+			Browser.Sql("INSERT INTO MES_PM_PERIOD (PM_PERIOD_SID,PERIODNAME,PERIODCODE,STATUS,ACTIVEFLAG,TAG) VALUES ('FUP1','FUTENDAYS','10D','Enable','T',1),('FUP2','FUHOURS','8H','Enable','T',1);" +
 				"INSERT INTO MES_PM_ITEMGROUP (PM_ITEMGROUP_SID,GROUPNAME,TAG) VALUES ('FUG','FUGROUP',1);" +
 				"INSERT INTO MES_EQP_EQP (EQP_EQP_SID,EQUIPMENT,STATUS) VALUES ('FUEQP','FUEQP','Enable');" +
 				"INSERT INTO MES_EQP_GROUP_EQP (EQP_GROUP_SID,EQP_EQP_SID,EQUIPMENT) VALUES ('EG-FAB2','FUEQP','FUEQP');" +
 				"INSERT INTO MES_PM_PLAN (PM_PLAN_SID,PM_PERIOD_SID,PM_ITEMGROUP_SID,PMTYPE,RESOURCETYPE,RESOURCESID,RESOURCENAME,PLANDATE,TOLERANCE) VALUES " +
-				"('FUPL','FUP1','FUG','PM','EQP','FUEQP','FUEQP','" + DateTime.Today.ToString("yyyy/MM/dd") + " 00:00:00',2);");
+				"('FUPL','FUP1','FUG','PM','EQP','FUEQP','FUEQP','" + DateTime.Today.ToString("yyyy/MM/dd") + " 00:00:00',2)," +
+				"('FUPH','FUP2','FUG','PM','EQP','FUEQP','FUEQP','" + DateTime.Today.ToString("yyyy/MM/dd") + " 00:00:00',2);");
 		}
 
-		static Browser Query(string days, string button = "btnQuery")
+		static Browser Query(string days, string button = "btnQuery", string period = "FUP1")
 		{
 			Browser b = Browser.SignedIn();
 			b.Get("PMFuturePlanQuery.aspx");
-			b.PostBack("ddlPeriod", new Dictionary<string, string> { { "ddlPeriod", "FUP1" } });
+			b.PostBack("ddlPeriod", new Dictionary<string, string> { { "ddlPeriod", period } });
 			b.Post(new Dictionary<string, string> { { "ttbQueryPeriod", days }, { button, "x" } });
 			return b;
 		}
@@ -142,6 +149,7 @@ namespace PM.Tests
 			string[] dates = Enumerable.Range(0, 4).Select(i => DateTime.Today.AddDays(10 * i).ToString("yyyy/MM/dd")).ToArray();
 			Assert.Equal(dates, Regex.Matches(b.Page, "<td>FUEQP</td><td>(\\d{4}/\\d\\d/\\d\\d)</td>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
 			Assert.Contains("value=\"30\"", b.Page);
+			Assert.Single(Regex.Matches(Query("30", "btnQuery", "FUP2").Page, "<td>FUEQP</td>"));
 		}
 
 		[Fact]
