@@ -47,6 +47,7 @@ namespace quaroLix.PM.Admin
 				if (!Query.ChkSysUserRight(User.Identity.Name, "PMPlan"))
 				{
 					Response.Write("<script>window.open('"+Request.ApplicationPath+"/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 				if(!this.IsPostBack) 
@@ -264,8 +265,12 @@ namespace quaroLix.PM.Admin
 			{
 				string sqltemp;
 				System.Data.DataView dva = new DataView();
+				// With no type or group there are no names, and the old ones are dropped.
 				if (this.ddlResourceType.SelectedItem == null || this.ddlResourceGroup.SelectedItem == null)
+				{
+					this.ddlResourceName.Items.Clear();
 					return;
+				}
 
 				switch(ddlResourceType.SelectedItem.Value.ToUpper())
 				{
@@ -418,6 +423,12 @@ namespace quaroLix.PM.Admin
 				ShowResourceName();
 				if(ddlResourceName.SelectedItem != null)
 					QueryData();
+				else
+				{
+					// With no name the previous resource's plans are dropped.
+					this.dvQuery = null;
+					this.dgdQuery.Visible = false;
+				}
 			}
 			catch (Exception err) 
 			{
@@ -432,6 +443,12 @@ namespace quaroLix.PM.Admin
 				ShowResourceName();
 				if(ddlResourceName.SelectedItem != null)
 					QueryData();
+				else
+				{
+					// With no name the previous resource's plans are dropped.
+					this.dvQuery = null;
+					this.dgdQuery.Visible = false;
+				}
 			}
 			catch (Exception err) 
 			{

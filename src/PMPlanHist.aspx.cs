@@ -104,6 +104,7 @@ namespace quaroLix.PM.Admin
 				if (!Query.ChkSysUserRight(User.Identity.Name,SystemClass))
 				{
 					Response.Write("<script>window.open('" + Request.ApplicationPath + @"/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 				// The first load restores the last selections from Session in the order type, then
@@ -563,9 +564,10 @@ namespace quaroLix.PM.Admin
 			DateTime objStime,objEtime;
 			try 
 			{
-				// Both dates must parse before any filter is built. A start later than the end is
-				// rejected with ERR-00025.
-				objStime = Convert.ToDateTime(StartDate);
+				// A date that is given must parse before any filter is built, and an empty one
+				// leaves that end of the range open. A start later than the end is rejected with
+				// ERR-00025.
+				objStime = StartDate == "" ? DateTime.MinValue : Convert.ToDateTime(StartDate);
 			}
 			catch
 			{
@@ -573,7 +575,7 @@ namespace quaroLix.PM.Admin
 			}
 			try 
 			{
-				objEtime = Convert.ToDateTime(EndDate);
+				objEtime = EndDate == "" ? DateTime.MaxValue : Convert.ToDateTime(EndDate);
 			}
 			catch
 			{
@@ -728,6 +730,7 @@ namespace quaroLix.PM.Admin
 		}
 		private void btnExport_Click(object sender,System.EventArgs e)
 		{
+			StreamWriter mysw = null;
 			try
 			{
 				// The query runs again first, so the file holds current data and not what the grid
@@ -750,7 +753,7 @@ namespace quaroLix.PM.Admin
 				}
 				
 				FileStream fileSaveStatus =	new FileStream (mExportFileName ,FileMode.Create);
-				StreamWriter mysw = new StreamWriter(fileSaveStatus,Encoding.Unicode);
+				mysw = new StreamWriter(fileSaveStatus,Encoding.Unicode);
 				string toPrint;
 				// The header names the twelve fields in the order each line below writes them.
 				toPrint="";
@@ -790,6 +793,8 @@ namespace quaroLix.PM.Admin
 			}
 			catch (Exception err)
 			{
+				// A failed export still closes its file.
+				if (mysw != null) mysw.Close();
 				Resource.Display.SetErrMessage(err.Message ,lblStatus);
 			}
 		}

@@ -123,10 +123,11 @@ namespace quaroLix.PM.Admin
                     try
                     {
                         //動態加入欄位
-                        int itemcnt = 0;
+                        // A SAMPLESIZE that is not a number adds no column; its row shows the error.
+                        int itemcnt = 0, size;
                         for (int i = 0; i < dvItem.Count; i++)
-                            if (dvItem[i]["DCFLAG"].ToString() == "T" && Convert.ToInt32(dvItem[i]["SAMPLESIZE"].ToString()) > itemcnt)
-                                itemcnt = Convert.ToInt32(dvItem[i]["SAMPLESIZE"].ToString());
+                            if (dvItem[i]["DCFLAG"].ToString() == "T" && int.TryParse(dvItem[i]["SAMPLESIZE"].ToString(), out size) && size > itemcnt)
+                                itemcnt = size;
 
                         for (int i = 0; i < itemcnt; i++)
                         {
@@ -168,7 +169,8 @@ namespace quaroLix.PM.Admin
                         TextBox ttbValue = new TextBox();
                         ttbValue.Width = new Unit(90);
                         ttbValue.EnableViewState = true;
-                        ttbValue.Text = dvDetail[i]["ITEMVALUE"].ToString();
+                        // A sample with no stored value shows an empty box.
+                        ttbValue.Text = i < dvDetail.Count ? dvDetail[i]["ITEMVALUE"].ToString() : "";
                         ttbValue.Enabled = false;
                         e.Item.Cells[i+2].Controls.Add(ttbValue);
                     }  

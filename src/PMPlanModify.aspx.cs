@@ -60,6 +60,7 @@ namespace quaroLix.PM.Admin
 				if (!oSysQuery.ChkSysUserRight(User.Identity.Name,"PMPlan"))
 				{
 					Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 
@@ -177,14 +178,15 @@ namespace quaroLix.PM.Admin
 					{
 						// The grid needs one column per sample of the most demanding
 						// data-collection item. For example, items with sizes 2 and 5 give 5
-						// measurement columns.
-						int SampleSize = 0 ;
+						// measurement columns. A SAMPLESIZE that is not a number adds no column;
+						// its row shows the error and the save refuses it.
+						int SampleSize = 0, ItemSampleSize;
 						for (int i=0 ;i < dvItem.Count ; i ++)
 						{
-							if(dvItem[i]["DCFLAG"].ToString() =="T" )
+							if(dvItem[i]["DCFLAG"].ToString() =="T" && int.TryParse(dvItem[i]["SAMPLESIZE"].ToString(), out ItemSampleSize))
 							{
-								if(Convert.ToInt32(dvItem[i]["SAMPLESIZE"].ToString())> SampleSize)
-									SampleSize = Convert.ToInt32(dvItem[i]["SAMPLESIZE"].ToString());								
+								if(ItemSampleSize > SampleSize)
+									SampleSize = ItemSampleSize;								
 							}
 						}
 						for (int i=0 ;i < SampleSize; i ++)
@@ -206,8 +208,7 @@ namespace quaroLix.PM.Admin
 					}
 					catch(System.Exception e3)
 					{
-						// A SAMPLESIZE that is not a number ends the grid build without a message.
-						// Other errors still propagate.
+						// A FormatException ends the grid build here; other errors still propagate.
 						if (e3.GetType().FullName != "System.FormatException")
 							throw e3;
 					}

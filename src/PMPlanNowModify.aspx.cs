@@ -62,6 +62,7 @@ namespace quaroLix.PM.Admin
 				if(!oSysQuery.ChkSysUserRight(User.Identity.Name,"PMPlanNow"))
 				{
 					Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+					Response.End();
 					return;
 				}
 				
@@ -178,14 +179,15 @@ namespace quaroLix.PM.Admin
 					if(dvItem != null){
 					try
 					{
-						int maxSampleSize = 0;
+						int maxSampleSize = 0, sampleSize;
 						// The grid gets as many measurement columns as the largest SAMPLESIZE
 						// among items with DCFLAG "T". For example, sample sizes 2 and 5 give
-						// columns Measurement1 to Measurement5.
+						// columns Measurement1 to Measurement5. A SAMPLESIZE that is not a number
+						// adds no column; its row shows the error and the save refuses it.
 						for(int i=0;i<dvItem.Count;i++){
-							if(dvItem[i]["DCFLAG"].ToString() == "T")
-							if(Convert.ToInt32(dvItem[i]["SAMPLESIZE"].ToString()) > maxSampleSize){
-								maxSampleSize = Convert.ToInt32(dvItem[i]["SAMPLESIZE"].ToString());						
+							if(dvItem[i]["DCFLAG"].ToString() == "T" && int.TryParse(dvItem[i]["SAMPLESIZE"].ToString(), out sampleSize))
+							if(sampleSize > maxSampleSize){
+								maxSampleSize = sampleSize;						
 							}
 						}
 
@@ -204,9 +206,7 @@ namespace quaroLix.PM.Admin
 					}
 					catch (System.Exception DataEx)
                     {
-                        // A non-numeric SAMPLESIZE raises a FormatException. That is swallowed
-                        // here, so the grid may be left unbound or carry only some of its
-                        // measurement columns, while every other error is rethrown.
+                        // A FormatException is swallowed here, while every other error is rethrown.
                         if (DataEx.GetType().FullName.ToString()!="System.FormatException" )
                             throw DataEx;
 					}

@@ -63,6 +63,7 @@ namespace quaroLix.PM.Admin
                 if (oSysQuery.ChkSysUserRight(User.Identity.Name, "PMRunBaseEnter") == false)
                 {
                     Response.Write("<script>window.open('" + Request.ApplicationPath + "/Default.aspx','_top')</script>");
+                    Response.End();
                     return;
                 }
 
@@ -180,12 +181,13 @@ namespace quaroLix.PM.Admin
                     {
                         // The number of measurement columns is the largest SAMPLESIZE among items
                         // with DCFLAG "T". For example, sample sizes 3 and 5 give five columns,
-                        // and the 3-sample row fills only the first three.
-                        int MaxSampleSize = 0;
+                        // and the 3-sample row fills only the first three. A SAMPLESIZE that is
+                        // not a number adds no column; its row shows the error and the save refuses it.
+                        int MaxSampleSize = 0, SampleSize;
                         for (int i = 0; i < dvItem.Count; i++)
-                            if (dvItem[i]["DCFLAG"].ToString() == "T")
-                                if (Convert.ToInt32(dvItem[i]["SAMPLESIZE"].ToString()) > MaxSampleSize)
-                                    MaxSampleSize = Convert.ToInt32(dvItem[i]["SAMPLESIZE"].ToString());
+                            if (dvItem[i]["DCFLAG"].ToString() == "T" && int.TryParse(dvItem[i]["SAMPLESIZE"].ToString(), out SampleSize))
+                                if (SampleSize > MaxSampleSize)
+                                    MaxSampleSize = SampleSize;
                         for (int int1 = 0; int1 < MaxSampleSize; int1++)
                         {
                             BoundColumn bc = new BoundColumn();
@@ -200,9 +202,7 @@ namespace quaroLix.PM.Admin
                     }
                     catch (System.Exception exc)
                     {
-                        // A non-numeric SAMPLESIZE raises a FormatException here. It is swallowed,
-                        // which leaves the grid without the remaining columns and unbound. Any
-                        // other error is rethrown.
+                        // A FormatException is swallowed here; any other error is rethrown.
                         if (exc.GetType().FullName != "System.FormatException") throw exc;//填入不是數字則無作用
                     }
                 }

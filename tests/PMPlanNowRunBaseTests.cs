@@ -86,6 +86,18 @@ namespace PM.Tests
 			Assert.Equal("4", Browser.Sql("SELECT COUNT(*) FROM MES_PM_HIST_DETAIL D JOIN MES_PM_HIST H ON H.PM_HIST_SID = D.PM_HIST_SID WHERE H.RESOURCENAME = 'RBTOOL'"));
 			b.Click("btnExit");
 			Assert.EndsWith("/PMRunBaseEnter.aspx", b.Url);
+
+			// An item without a sample size leaves the other items' boxes, and the save is refused.
+			Browser.Sql("INSERT INTO MES_PM_ITEM (PM_ITEM_SID,ITEMNAME,STATUS,DCFLAG,TAG) VALUES ('RBI','RBNOSIZE','Enable','T',1);" +
+				"INSERT INTO MES_PM_ITEMGROUP (PM_ITEMGROUP_SID,GROUPNAME,TAG) VALUES ('RBG','RBGROUP',1);" +
+				"INSERT INTO MES_PM_ITEMGROUP_VER (PM_ITEMGROUP_VER_SID,PM_ITEMGROUP_SID,VERSION,REVSTATE,TAG) VALUES ('RBGV','RBG',1,'ACTIVE',1);" +
+				"INSERT INTO MES_PM_ITEMGROUP_ITEM (PM_ITEMGROUP_ITEM_SID,PM_ITEMGROUP_VER_SID,PM_ITEM_SID) VALUES ('RBGI1','RBGV','PLI1'),('RBGI2','RBGV','RBI');" +
+				"UPDATE MES_PM_BASE SET RUNBASE = 'Y', PMCOUNT = 10, ACCUMULATECOUNT = 20, PM_ITEMGROUP_SID = 'RBG' WHERE RESOURCEID = 'RBT2';");
+			b.PostBack("ddlResourceType", new Dictionary<string, string> { { "ddlResourceType", "TOOL" } });
+			b.Click(Regex.Match(b.Page, "name=\"(dgdQuery\\$ctl\\d+\\$ctl00)\" value=\"Enter\" /></td><td>RBIDLE</td>").Groups[1].Value, "Enter");
+			b.Post(new Dictionary<string, string> { { "dgdQuery$ctl01$ctl00", "5" }, { "dgdQuery$ctl01$ctl01", "6" }, { "btnSave", "x" } });
+			Assert.Equal("Input string was not in a correct format.", b.Text("lblStatus"));
+			Assert.Equal("0\t20", Browser.Sql("SELECT (SELECT COUNT(*) FROM MES_PM_HIST WHERE RESOURCENAME = 'RBIDLE'), ACCUMULATECOUNT FROM MES_PM_BASE WHERE RESOURCEID = 'RBT2'"));
 		}
 	}
 }
