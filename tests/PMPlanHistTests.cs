@@ -17,6 +17,7 @@ namespace PM.Tests
 				"INSERT INTO MES_PM_ITEMGROUP (PM_ITEMGROUP_SID,GROUPNAME,TAG) VALUES ('HSG','HSGROUP',1);" +
 				"INSERT INTO MES_PM_ITEM (PM_ITEM_SID,ITEMNAME,STATUS,DCFLAG,SAMPLESIZE,DISPLAYMSG,TAG) VALUES ('HSI1','HSOIL','Enable','T',3,'Oil',1),('HSI2','HSLOOK','Enable','F',0,'Look',1);" +
 				"INSERT INTO MES_EQP_EQP (EQP_EQP_SID,EQUIPMENT,STATUS,CURRENTSTATE,TAG) VALUES ('HSEQP','HSEQP','Enable','IDLE',1);" +
+				"INSERT INTO MES_TOOL_MAST (TOOL_MAST_SID,TOOLNAME,STATUS,TAG) VALUES ('HSTOOL','HSTOOL','Enable',1);" +
 				"INSERT INTO MES_EQP_GROUP_EQP (EQP_GROUP_SID,EQP_EQP_SID,EQUIPMENT) VALUES ('EG-FAB1','HSEQP','HSEQP');" +
 				"INSERT INTO MES_PM_HIST (PM_HIST_SID,PM_PERIOD_SID,PM_ITEMGROUP_SID,PMTYPE,RESOURCETYPE,RESOURCESID,RESOURCENAME,PLANDATE,ACTUALDATE,TOLERANCE,PMSTATUS,RUNBASE,PMCOUNT,ACCUMULATECOUNT,EXTENDDAY,EXTENDDESCR,USERID,TAG) VALUES " +
 				"('HS1','HSP','HSG','PM','EQP','HSEQP','HSEQP','" + today + " 00:00:00','" + today + " 00:00:01',2,'FINISH','N',NULL,NULL,NULL,NULL,'ADMIN',1)," +
@@ -53,6 +54,9 @@ namespace PM.Tests
 			Assert.Equal(new[] { "EXTEND No" }, Rows(b));
 			b.Post(new Dictionary<string, string> { { "ddlStatus", "" }, { "ttbStartDate", "2020/01/01" }, { "ttbEndDate", "2020/01/03" }, { "btnQuery", "x" } });
 			Assert.Equal(new[] { "SKIP No" }, Rows(b));
+			b.PostBack("ddlResourceType", new Dictionary<string, string> { { "ddlResourceType", "TOOLGROUP" } });
+			Assert.Equal(new[] { "MASK01", "MASK02" }, Regex.Matches(Regex.Match(b.Page, "name=\"ddlResourceName\".*?</select>", RegexOptions.Singleline).Value,
+				"value=\"(\\w+)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
 		}
 
 		[Fact]
