@@ -610,7 +610,7 @@ namespace quaroLix.PM.Admin
 
 			// The fourth cell's second radio button is the "N" choice; when it is checked, the
 			// run-base settings are disabled.
-			RadioButton runBaseN = (RadioButton)((RadioButton)dgItem.Cells[3].Controls[3]);
+			RadioButton runBaseN = (RadioButton)dgItem.Cells[3].Controls[3];
 
 			if (runBaseN.Checked == true)
 			{

@@ -505,7 +505,7 @@ namespace quaroLix.PM.Admin
                 ttbVerTag.Text = oDataView[0]["TAG"].ToString();
 
                 //Show ItemsOfVer
-                if (((Transaction)this.oSysQuery).DbType == DBTYPE.MSSQL)
+                if (this.oSysQuery.DbType == DBTYPE.MSSQL)
                     strSql = " SELECT ITEMSOFVER.PM_ITEM_SID, ITEM.ITEMNAME " +
                              "   FROM MES_PM_ITEMGROUP_ITEM ITEMSOFVER, MES_PM_ITEM ITEM" +
                              "  WHERE ITEMSOFVER.PM_ITEMGROUP_VER_SID = '"
@@ -1225,13 +1225,13 @@ namespace quaroLix.PM.Admin
                     //Disable the current Ver, Set active version to null
                 else
                 {
-                    if (((Transaction)this.oSysQuery).DbType == DBTYPE.MSSQL)
+                    if (this.oSysQuery.DbType == DBTYPE.MSSQL)
                     {
                         strSql = " UPDATE MES_PM_ITEMGROUP SET ACTIVEVERSION ='' ,DESCR = '', UPDATETIME ='" +
                             strDateTime + "',USERID = N'" + WipReference.Query.SqlValue(User.Identity.Name) + "' WHERE PM_ITEMGROUP_SID ='" +
                             Session["SID"].ToString() + "'";
                     }
-                    else if (((Transaction)this.oSysQuery).DbType == DBTYPE.ORACLE)
+                    else if (this.oSysQuery.DbType == DBTYPE.ORACLE)
                     {
                         strSql = " UPDATE MES_PM_ITEMGROUP SET ACTIVEVERSION = NULL ,DESCR = null, UPDATETIME ='" +
                             strDateTime + "',USERID = N'" + WipReference.Query.SqlValue(User.Identity.Name) + "' WHERE PM_ITEMGROUP_SID ='" +

@@ -68,7 +68,7 @@ namespace quaroLix.PM.Admin
 			   if(Session["PMItemName"]!=null)   ttbItemName.Text=Session["PMItemName"].ToString();
 			   QueryData();
 			   ClearSession();
-			   oUI.SetPageControlText((Page) this);
+			   oUI.SetPageControlText(this);
 			}
 			else  dgdQuery.DataSource=dvQuery;
 
@@ -161,7 +161,7 @@ namespace quaroLix.PM.Admin
 				
 				// Reads the deleted item's name from the rendered cell before the row is removed
 				// from the view.
-				lblStatus.Text=oSysQuery.GetMessageString("INF-00005",((TableRow)e.Item).Cells[2].Text);
+				lblStatus.Text=oSysQuery.GetMessageString("INF-00005",e.Item.Cells[2].Text);
 				// Delete followed by AcceptChanges removes the row from the table, so
 				// dvQuery.Count already excludes it when the page index is clamped below.
 				dvQuery[e.Item.DataSetIndex].Delete();
@@ -191,28 +191,28 @@ namespace quaroLix.PM.Admin
 				 {
 					// An item in edit mode has more than one control in cell 2. Its cell 1 holds
 					// Save at index 0 and Cancel at index 2.
-					if(dgdQuery.EditItemIndex!=-1 &&  ((TableRow)e.Item).Cells[2].Controls.Count>1)
+					if(dgdQuery.EditItemIndex!=-1 &&  e.Item.Cells[2].Controls.Count>1)
 					{
-						((Button) (((TableRow)e.Item).Cells[0].Controls[0])).Text=oUI.GetFaceString("btnDelete");
-						((Button) (((TableRow)e.Item).Cells[1].Controls[0])).Text=oUI.GetFaceString("btnSave");
-						((Button) (((TableRow)e.Item).Cells[1].Controls[2])).Text=oUI.GetFaceString("btnCancel");
+						((Button)e.Item.Cells[0].Controls[0]).Text=oUI.GetFaceString("btnDelete");
+						((Button)e.Item.Cells[1].Controls[0]).Text=oUI.GetFaceString("btnSave");
+						((Button)e.Item.Cells[1].Controls[2]).Text=oUI.GetFaceString("btnCancel");
 					}
 					else
 					{
-						((Button) (((TableRow)e.Item).Cells[0].Controls[0])).Text=oUI.GetFaceString("btnDelete");
-						((Button) (((TableRow)e.Item).Cells[1].Controls[0])).Text=oUI.GetFaceString("btnEdit");
+						((Button)e.Item.Cells[0].Controls[0]).Text=oUI.GetFaceString("btnDelete");
+						((Button)e.Item.Cells[1].Controls[0]).Text=oUI.GetFaceString("btnEdit");
 
 						// The comparison is exact and case-sensitive; any other Status value shows
 						// as disabled.
 						if(dvQuery[e.Item.DataSetIndex]["Status"].ToString()=="Enable")
-							((Label) (((TableRow)e.Item).Cells[3].Controls[1])).Text=oUI.GetFaceString("rbtEnable");
+							((Label)e.Item.Cells[3].Controls[1]).Text=oUI.GetFaceString("rbtEnable");
 						else
-							((Label) (((TableRow)e.Item).Cells[3].Controls[1])).Text=oUI.GetFaceString("rbtDisable");
+							((Label)e.Item.Cells[3].Controls[1]).Text=oUI.GetFaceString("rbtDisable");
 
 						if(dvQuery[e.Item.DataSetIndex]["DCFLAG"].ToString()=="T")
-							((Label) (((TableRow)e.Item).Cells[4].Controls[1])).Text=oUI.GetFaceString("rbtYes");
+							((Label)e.Item.Cells[4].Controls[1]).Text=oUI.GetFaceString("rbtYes");
 						else
-							((Label) (((TableRow)e.Item).Cells[4].Controls[1])).Text=oUI.GetFaceString("rbtNo");
+							((Label)e.Item.Cells[4].Controls[1]).Text=oUI.GetFaceString("rbtNo");
 					}
 	   			 }
 			}
@@ -228,8 +228,8 @@ namespace quaroLix.PM.Admin
 			{
 				if( e.Item.ItemType==ListItemType.Item || e.Item.ItemType==ListItemType.EditItem || e.Item.ItemType==ListItemType.AlternatingItem)  
 				{
-					((Button) (((TableRow)e.Item).Cells[0].Controls[0])).Attributes["OnMouseOut"]="bDelete=false;";
-					((Button) (((TableRow)e.Item).Cells[0].Controls[0])).Attributes["OnClick"]="bDelete=true; DelKey='" 
+					((Button)e.Item.Cells[0].Controls[0]).Attributes["OnMouseOut"]="bDelete=false;";
+					((Button)e.Item.Cells[0].Controls[0]).Attributes["OnClick"]="bDelete=true; DelKey='" 
 							+ WipReference.Query.ScriptValue(dvQuery[e.Item.DataSetIndex]["ITEMNAME"].ToString())+ "';";
 	   		   }
 			}

@@ -701,8 +701,8 @@ namespace quaroLix.PM.Admin
 						((Button)e.Item.Cells[0].Controls[0]).Text = oUI.GetFaceString("btnDelete");
 						((Button)e.Item.Cells[1].Controls[0]).Text = oUI.GetFaceString("btnSave");
 						((Button)e.Item.Cells[1].Controls[2]).Text = oUI.GetFaceString("btnCancel");
-						((CheckBox)(rbtEnable)).Text= oUI.GetFaceString("rbtEnable");
-						((CheckBox)(rbtDisable)).Text= oUI.GetFaceString("rbtDisable");
+						rbtEnable.Text= oUI.GetFaceString("rbtEnable");
+						rbtDisable.Text= oUI.GetFaceString("rbtDisable");
 
 						tbPeriodName.Text=dvQuery[e.Item.DataSetIndex]["PeriodName"].ToString();
 

@@ -933,7 +933,7 @@ namespace quaroLix.PM.Admin
 				db.Values("USERID",User.Identity.Name);
 				db.Values("UPDATETIME", Query.GetStoreProc(WipReference.STORE_PROC.GetSysDate));
 				db.Values("TAG", "1");
-				db.Values("ExtendDay", (int)Convert.ToInt16(hfdExtendDay.Value));
+				db.Values("ExtendDay", Convert.ToInt16(hfdExtendDay.Value));
 				db.Values("ExtendDescr", hfdExtendDescr.Value.ToString().Trim());
 				SaveList.Add(db.GetSql());
 

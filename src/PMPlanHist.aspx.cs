@@ -510,16 +510,16 @@ namespace quaroLix.PM.Admin
 				{
 					//±‰∏¸ Œ™“˜∂¡–‘
 					if (dvQuery[e.Item.DataSetIndex]["RUNBASE"].ToString() == "Y")
-						((Label)((TableRow)e.Item).Cells[2].Controls[1]).Text  = "Yes";
+						((Label)e.Item.Cells[2].Controls[1]).Text  = "Yes";
 					else
-						((Label)((TableRow)e.Item).Cells[2].Controls[1]).Text  = "No";
+						((Label)e.Item.Cells[2].Controls[1]).Text  = "No";
 					//Finish◊¥Ã¨¥¥Ω® ”Õº∞¥≈•,¥Úø™PMPlanHistDetail.aspx√Ê∞Â
 					if (dvQuery[e.Item.DataSetIndex]["PMSTATUS"].ToString().ToUpper()== "FINISH")
 					{
 						HyperLink hlink = new HyperLink();
 						hlink.Text =_UIFace.GetFaceString("colPMDetail");
 						hlink.NavigateUrl = "javascript:ShowPMHistDetail('" + dvQuery[e.Item.DataSetIndex]["PM_HIST_SID"].ToString () + "');";
-						((TableCell)e.Item.Cells[16]).Controls.Add(hlink);
+						e.Item.Cells[16].Controls.Add(hlink);
 					}
 				}
 			}

@@ -423,7 +423,7 @@ namespace quaroLix.PM.Admin
 						// Measurement text boxes start at cell 2, after the two columns declared
 						// in the markup. findCnt only moves past filled boxes, but an empty box
 						// throws, so it stays equal to j here.
-						string itemvalue = ((System.Web.UI.WebControls.TextBox)((TableRow)dgdQuery.Items [i]).Cells [findCnt + CellCnt] .Controls [0] ) .Text;
+						string itemvalue = ((System.Web.UI.WebControls.TextBox)dgdQuery.Items [i].Cells [findCnt + CellCnt] .Controls [0] ) .Text;
 						string itemname = dvItem[i]["ITEMNAME"].ToString();
 						string disItemName = itemname + oUI.GetFaceString("Measurement") + (j+1);
 

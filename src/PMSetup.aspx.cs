@@ -756,7 +756,7 @@ namespace quaroLix.PM.Admin
 				r2["PM_ITEMGROUP_SID"]		=	PM_SETUP["PM_ITEMGROUP_SID"];
 				// Plans store only the resource family (EQP, TOOL or CAR), not whether it came
 				// from an ID, a group or a type.
-				switch( ((string)PM_SETUP["ResourceType"]).ToString().ToUpper() )
+				switch( PM_SETUP["ResourceType"].ToString().ToUpper() )
 				{
 					case "EQPID":
 					case "EQPGROUP":
@@ -780,10 +780,10 @@ namespace quaroLix.PM.Admin
 				// The window is plan date ± tolerance days. Example: tolerance 3 gives a start 3
 				// days before the plan date and a due date 3 days after it. All three are
 				// truncated to midnight.
-				r2["STARTDATE"]				=	Convert.ToDateTime(strPlanDate).AddDays(-(Convert.ToInt32(((string)PM_SETUP["Tolerance"]).ToString()))).ToString("yyyy/MM/dd 00:00:00");
+				r2["STARTDATE"]				=	Convert.ToDateTime(strPlanDate).AddDays(-(Convert.ToInt32(PM_SETUP["Tolerance"].ToString()))).ToString("yyyy/MM/dd 00:00:00");
 				r2["PLANDATE"]				=	Convert.ToDateTime(strPlanDate).ToString("yyyy/MM/dd 00:00:00");
-				r2["TOLERANCE"]				=	(((string)PM_SETUP["Tolerance"]).ToString());
-				r2["DUEDATE"]				=	Convert.ToDateTime(strPlanDate).AddDays(Convert.ToInt32(((string)PM_SETUP["Tolerance"]).ToString())).ToString("yyyy/MM/dd 00:00:00");
+				r2["TOLERANCE"]				=	PM_SETUP["Tolerance"].ToString();
+				r2["DUEDATE"]				=	Convert.ToDateTime(strPlanDate).AddDays(Convert.ToInt32(PM_SETUP["Tolerance"].ToString())).ToString("yyyy/MM/dd 00:00:00");
 				// New plans start with no mail sent.
 				r2["SENDMAIL"]				=	"N";
 				r2["ALM_TYPE_SID"]			=	PM_SETUP["ALM_TYPE_SID"];
@@ -919,16 +919,16 @@ namespace quaroLix.PM.Admin
 				// requerying. MOD becomes "U", so it is treated as saved from now on.
 				dvQuery[e.Item.DataSetIndex].BeginEdit();
 				// A new row takes the generated key; an edited row keeps its own.
-				dvQuery[e.Item.DataSetIndex]["PM_SETUP_SID"]		= r2["PM_SETUP_SID"] != null ? ((string)r2["PM_SETUP_SID"]).ToString() : dvQuery[e.Item.DataSetIndex]["PM_SETUP_SID"];
-				dvQuery[e.Item.DataSetIndex]["PMTYPE"]				= ((string)r2["PMType"]).ToString();
-				dvQuery[e.Item.DataSetIndex]["RESOURCETYPE"]		= ((string)r2["ResourceType"]).ToString();
-				dvQuery[e.Item.DataSetIndex]["TOLERANCE"]			= ((string)r2["Tolerance"]).ToString();
-				dvQuery[e.Item.DataSetIndex]["PERIODRULE"]			= ((string)r2["PeriodRule"]).ToString();
-				dvQuery[e.Item.DataSetIndex]["RESOURCEID"]			= ((string)r2["ResourceID"]).ToString();
-				dvQuery[e.Item.DataSetIndex]["PM_PERIOD_SID"]		= ((string)r2["PM_Period_SID"]).ToString();
-				dvQuery[e.Item.DataSetIndex]["PM_ITEMGROUP_SID"]	= ((string)r2["PM_ITEMGroup_SID"]).ToString();
-				dvQuery[e.Item.DataSetIndex]["ALM_TYPE_SID"]		= ((string)r2["ALM_TYPE_SID"]).ToString();
-				dvQuery[e.Item.DataSetIndex]["TAG"]					= ((string)r2["TAG"]).ToString();
+				dvQuery[e.Item.DataSetIndex]["PM_SETUP_SID"]		= r2["PM_SETUP_SID"] != null ? r2["PM_SETUP_SID"].ToString() : dvQuery[e.Item.DataSetIndex]["PM_SETUP_SID"];
+				dvQuery[e.Item.DataSetIndex]["PMTYPE"]				= r2["PMType"].ToString();
+				dvQuery[e.Item.DataSetIndex]["RESOURCETYPE"]		= r2["ResourceType"].ToString();
+				dvQuery[e.Item.DataSetIndex]["TOLERANCE"]			= r2["Tolerance"].ToString();
+				dvQuery[e.Item.DataSetIndex]["PERIODRULE"]			= r2["PeriodRule"].ToString();
+				dvQuery[e.Item.DataSetIndex]["RESOURCEID"]			= r2["ResourceID"].ToString();
+				dvQuery[e.Item.DataSetIndex]["PM_PERIOD_SID"]		= r2["PM_Period_SID"].ToString();
+				dvQuery[e.Item.DataSetIndex]["PM_ITEMGROUP_SID"]	= r2["PM_ITEMGroup_SID"].ToString();
+				dvQuery[e.Item.DataSetIndex]["ALM_TYPE_SID"]		= r2["ALM_TYPE_SID"].ToString();
+				dvQuery[e.Item.DataSetIndex]["TAG"]					= r2["TAG"].ToString();
 				dvQuery[e.Item.DataSetIndex]["MOD"]					= "U";
 				dvQuery[e.Item.DataSetIndex]["RESOURCENAME"]		= ddlResourceName.SelectedItem.Text;
 				dvQuery[e.Item.DataSetIndex]["PERIODNAME"]			= ddlPeriodName.SelectedItem.Text;
@@ -990,7 +990,7 @@ namespace quaroLix.PM.Admin
 					// Enter anywhere in the edit row presses the save button, which has the id
 					// btnSave.
 					for(int i = cstEdit; i < e.Item.Cells.Count; i++)
-						((WebControl)e.Item.Cells[i]).Attributes["onkeypress"]=" if (window.event.keyCode==13) "+"{btnSave.click()"+";return false; }";
+						e.Item.Cells[i].Attributes["onkeypress"]=" if (window.event.keyCode==13) "+"{btnSave.click()"+";return false; }";
 					
 				}
 			}
