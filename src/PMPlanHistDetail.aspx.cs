@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using quaroLix.Resource;
 using WipReference;
-using RIA = System.Reflection.Assembly;
 namespace quaroLix.PM.Admin
 {
     /// <summary>
@@ -52,7 +51,7 @@ namespace quaroLix.PM.Admin
                 #region Header/Report Setting
                 Response.Cache.SetCacheability(HttpCacheability.NoCache);
                 oSysQuery = (WipReference.Query)Session["QueryObj"];
-                oUI  = new Resource.Customize("quaroLix.Face", RIA.Load(System.Configuration.ConfigurationSettings.AppSettings["ResourceAssembly"]), Session["CultureInfo"]);
+                oUI  = new Resource.Customize("quaroLix.Face", System.Reflection.Assembly.Load(System.Configuration.ConfigurationSettings.AppSettings["ResourceAssembly"]), Session["CultureInfo"]);
                 dgdQuery.Columns[1].HeaderText = oUI.GetFaceString("colItemName");
                 LoadData();
                 btnExit.Attributes.Add("onclick", "window.close();");
