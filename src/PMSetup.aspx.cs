@@ -336,19 +336,19 @@ namespace quaroLix.PM.Admin
 					if(dv != null)
 					{
 						dv.Sort = "PERIODNAME";
-						((DropDownList)e.Item.Cells[4].Controls[1]).DataSource = dv;
-						((DropDownList)e.Item.Cells[4].Controls[1]).DataTextField = "PERIODNAME";
-						((DropDownList)e.Item.Cells[4].Controls[1]).DataValueField = "PM_PERIOD_SID";
+						((DropDownList)e.Item.Cells[cstPeriodName].Controls[1]).DataSource = dv;
+						((DropDownList)e.Item.Cells[cstPeriodName].Controls[1]).DataTextField = "PERIODNAME";
+						((DropDownList)e.Item.Cells[cstPeriodName].Controls[1]).DataValueField = "PM_PERIOD_SID";
 					
-						((DropDownList)e.Item.Cells[4].Controls[1]).DataBind();
+						((DropDownList)e.Item.Cells[cstPeriodName].Controls[1]).DataBind();
 					}
 
 					strTemp = ((DataView)((DataGrid)sender).DataSource)[e.Item.DataSetIndex]["PM_PERIOD_SID"].ToString();
 					ListItem li;
 					if(strTemp.Length != 0)
 					{
-						li = ((DropDownList)e.Item.Cells[4].Controls[1]).Items.FindByValue(strTemp); 
-						((DropDownList)e.Item.Cells[4].Controls[1]).SelectedIndex=-1;
+						li = ((DropDownList)e.Item.Cells[cstPeriodName].Controls[1]).Items.FindByValue(strTemp); 
+						((DropDownList)e.Item.Cells[cstPeriodName].Controls[1]).SelectedIndex=-1;
 						if(li!=null)
 							li.Selected=true; 
 
