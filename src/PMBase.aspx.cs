@@ -357,16 +357,16 @@ namespace quaroLix.PM.Admin
 			// The new key comes from the stored procedure before the insert, so the same value can
 			// be written to the table and copied back into the row, and the next save then updates
 			// this row instead of inserting it again.
-			string pM_BASE_SID = Query.GetStoreProc(STORE_PROC.SYSMESTABLEREF);
+			string pmBaseSid = Query.GetStoreProc(STORE_PROC.SYSMESTABLEREF);
 			string baseDate = System.Convert.ToString(dvQuery[i]["BaseDate"]);
 			string runBase  = System.Convert.ToString(dvQuery[i]["RunBase"]);
-			string pMCount  = System.Convert.ToString(dvQuery[i]["PMCount"]);
+			string pmCount  = System.Convert.ToString(dvQuery[i]["PMCount"]);
 			string tolerance  = System.Convert.ToString(dvQuery[i]["ToleranceCount"]);
-			string pM_ITEMGROUP_SID  = System.Convert.ToString(dvQuery[i]["PM_ITEMGROUP_SID"]);
+			string pmItemGroupSid  = System.Convert.ToString(dvQuery[i]["PM_ITEMGROUP_SID"]);
 
 
 			DbInsert dbins = new DbInsert("MES_PM_BASE");
-			dbins.Values("PM_BASE_SID",pM_BASE_SID);
+			dbins.Values("PM_BASE_SID",pmBaseSid);
 			dbins.Values("RESOURCEID",dvQuery[i]["ResourceID"].ToString());
 			dbins.Values("BASEDATE",CorrectDate(baseDate));
 			
@@ -376,9 +376,9 @@ namespace quaroLix.PM.Admin
 			if (runBase == "Y")
 			{
 				dbins.Values("RUNBASE","Y");
-				dbins.Values("PMCOUNT",pMCount);
+				dbins.Values("PMCOUNT",pmCount);
 				dbins.Values("TOLERANCECOUNT",tolerance);
-				dbins.Values("PM_ITEMGROUP_SID",pM_ITEMGROUP_SID);
+				dbins.Values("PM_ITEMGROUP_SID",pmItemGroupSid);
 				dbins.Values("ACCUMULATECOUNT","0");
 				dbins.Values("TOTALCOUNT","0");
 			}
@@ -425,15 +425,15 @@ namespace quaroLix.PM.Admin
 			Query.DoTransaction(sql);
 
 			dvQuery[i].BeginEdit();
-			dvQuery[i]["PM_BASE_SID"] = pM_BASE_SID;
+			dvQuery[i]["PM_BASE_SID"] = pmBaseSid;
 			dvQuery[i]["TAG"] = 1;
 			dvQuery[i]["BaseDate"] = CorrectDate(baseDate);
 			if (runBase == "Y")
 			{
 				dvQuery[i]["RunBase"] = "Y";
-				dvQuery[i]["PMCount"] = pMCount.Trim();
+				dvQuery[i]["PMCount"] = pmCount.Trim();
 				dvQuery[i]["ToleranceCount"] = tolerance;
-				dvQuery[i]["pm_itemgroup_sid"] = pM_ITEMGROUP_SID;
+				dvQuery[i]["pm_itemgroup_sid"] = pmItemGroupSid;
 			}
 			else
 			{
@@ -460,9 +460,9 @@ namespace quaroLix.PM.Admin
 				
 				string baseDate = System.Convert.ToString(dvQuery[i]["BaseDate"]);
 				string runBase  = System.Convert.ToString(dvQuery[i]["RunBase"]);
-				string pMCount  = System.Convert.ToString(dvQuery[i]["PMCount"]);
+				string pmCount  = System.Convert.ToString(dvQuery[i]["PMCount"]);
 				string tolerance  = System.Convert.ToString(dvQuery[i]["TOLERANCECOUNT"]);
-				string pM_ITEMGROUP_SID  = System.Convert.ToString(dvQuery[i]["PM_ITEMGROUP_SID"]);
+				string pmItemGroupSid  = System.Convert.ToString(dvQuery[i]["PM_ITEMGROUP_SID"]);
 				string alm_type_sid = 	System.Convert.ToString(dvQuery[i]["ALM_TYPE_SID"]);
 				string sec_right_sid = 	System.Convert.ToString(dvQuery[i]["SEC_RIGHT_SID"]);
 				string tag = dvQuery[i]["TAG"].ToString();
@@ -474,9 +474,9 @@ namespace quaroLix.PM.Admin
 				if (runBase == "Y")
 				{
 					dbupd.Set("RUNBASE","Y");
-					dbupd.Set("PMCOUNT",pMCount);
+					dbupd.Set("PMCOUNT",pmCount);
 					dbupd.Set("TOLERANCECOUNT",tolerance);
-					dbupd.Set("PM_ITEMGROUP_SID",pM_ITEMGROUP_SID);
+					dbupd.Set("PM_ITEMGROUP_SID",pmItemGroupSid);
 				}
 				else 
 				{
@@ -526,9 +526,9 @@ namespace quaroLix.PM.Admin
 				if (runBase == "Y")
 				{
 					dvQuery[i]["RUNBASE"] = "Y";
-					dvQuery[i]["PMCOUNT"] = pMCount;
+					dvQuery[i]["PMCOUNT"] = pmCount;
 					dvQuery[i]["TOLERANCECOUNT"] = tolerance;
-					dvQuery[i]["PM_ITEMGROUP_SID"] = pM_ITEMGROUP_SID;
+					dvQuery[i]["PM_ITEMGROUP_SID"] = pmItemGroupSid;
 				}
 				else
 				{
@@ -601,7 +601,7 @@ namespace quaroLix.PM.Admin
 			// The radio button sits two levels below its grid row: its cell, then the row.
 			DataGridItem dgItem = (DataGridItem)checkedButton.Parent.Parent;
 
-			TextBox pMCount = (TextBox)dgItem.Cells[4].Controls[1];
+			TextBox pmCount = (TextBox)dgItem.Cells[4].Controls[1];
 			TextBox tolerance = (TextBox)dgItem.Cells[5].Controls[1];
 
 			DropDownList itemSet = (DropDownList)dgItem.Cells[6].Controls[1];
@@ -614,7 +614,7 @@ namespace quaroLix.PM.Admin
 
 			if (runBaseN.Checked == true)
 			{
-				pMCount.Enabled = false;
+				pmCount.Enabled = false;
 				tolerance.Enabled = false;
 				itemSet.Enabled = false;
 				almGroup.Enabled = false;
@@ -622,7 +622,7 @@ namespace quaroLix.PM.Admin
 			}
 			else
 			{
-				pMCount.Enabled = true;
+				pmCount.Enabled = true;
 				tolerance.Enabled = true;
 				itemSet.Enabled = true;
 				almGroup.Enabled = true;

@@ -465,7 +465,7 @@ namespace quaroLix.PM.Admin
 		{
 			try
 			{
-				string sStoreProc = Query.GetStoreProc(STORE_PROC.GET_DATETIME);
+				string sRecTime = Query.GetStoreProc(STORE_PROC.GET_DATETIME);
 
 				//Step-1.抓取 Resource ID Col By dvQuery
 				string ttbDate	= System.Convert.ToString(this.dvQuery[i]["BaseDate"]);
@@ -515,7 +515,7 @@ namespace quaroLix.PM.Admin
 
 				PmBaseRec	pmObj	=	new PmBaseRec(this.dvQuery[i]["PM_BASE_SID"].ToString(), this.Query);
 				// Only the first history statement returned is added to the transaction.
-				insHist = pmObj.GetInsertHistSqls(this.User.Identity.Name,sStoreProc);			
+				insHist = pmObj.GetInsertHistSqls(this.User.Identity.Name,sRecTime);			
 				sqlList.Add(insHist[0]);
 			
 				if(sqlList.Count==0)

@@ -440,11 +440,11 @@ namespace quaroLix.PM.Admin
 				// Sorting by resource name keeps each resource's plans next to each other before
 				// they are expanded.
 				sql += " ORDER BY RESOURCENAME ";
-				DataView dvStatus;
-				dvStatus = Query.DoQuery(sql, "@name", ddlResourceGroup.SelectedItem.Text);
+				DataView dvPlan;
+				dvPlan = Query.DoQuery(sql, "@name", ddlResourceGroup.SelectedItem.Text);
 				// An empty result clears the grid before the "no data" message is raised. The
 				// catch below then disables export.
-				if (dvStatus == null) 
+				if (dvPlan == null) 
 				{
                     dvQuery = null; dgdQuery.DataSource = dvQuery; dgdQuery.DataBind(); 
 					throw new Exception(Query.GetMessageString("INF-00001"));
@@ -464,23 +464,23 @@ namespace quaroLix.PM.Admin
 				// date falls on the day of the query, with a 30-day window, gives offsets 0, 10,
 				// 20 and 30, which makes four rows. A first date already later than maxDate gives
 				// no rows.
-				for(int i = 0; i < dvStatus.Count; i++)
+				for(int i = 0; i < dvPlan.Count; i++)
 				{
 					int iCount = 0;
 					// Only the first ten characters of PLANDATE are used, so the text must begin
 					// with a full date such as yyyy/MM/dd. This drops any time part.
-					DateTime dtFirstDate = Convert.ToDateTime(dvStatus[i]["PLANDATE"].ToString().Substring(0,10));
-					while(Convert.ToDateTime(GetPlanDate(iCount,dvStatus[i]["PERIODCODE"].ToString(),dtFirstDate.ToString())) <= maxDate )
+					DateTime dtFirstDate = Convert.ToDateTime(dvPlan[i]["PLANDATE"].ToString().Substring(0,10));
+					while(Convert.ToDateTime(GetPlanDate(iCount,dvPlan[i]["PERIODCODE"].ToString(),dtFirstDate.ToString())) <= maxDate )
 					{
 						DataRow r;
 						r = dvQuery.Table.NewRow();
-						r["PMTYPE"] = dvStatus[i]["PMTYPE"].ToString();
-						r["PERIODNAME"] = dvStatus[i]["PERIODNAME"].ToString();
-						r["RESOURCETYPE"] = dvStatus[i]["RESOURCETYPE"].ToString();
-						r["PMRESOURCE"] = dvStatus[i]["PMRESOURCE"].ToString();
-						r["PLANDATE"] = GetPlanDate(iCount,dvStatus[i]["PERIODCODE"].ToString(),dtFirstDate.ToString());
-						r["TOLERANCE"] = dvStatus[i]["TOLERANCE"].ToString();
-						r["GROUPNAME"] = dvStatus[i]["GROUPNAME"].ToString();
+						r["PMTYPE"] = dvPlan[i]["PMTYPE"].ToString();
+						r["PERIODNAME"] = dvPlan[i]["PERIODNAME"].ToString();
+						r["RESOURCETYPE"] = dvPlan[i]["RESOURCETYPE"].ToString();
+						r["PMRESOURCE"] = dvPlan[i]["PMRESOURCE"].ToString();
+						r["PLANDATE"] = GetPlanDate(iCount,dvPlan[i]["PERIODCODE"].ToString(),dtFirstDate.ToString());
+						r["TOLERANCE"] = dvPlan[i]["TOLERANCE"].ToString();
+						r["GROUPNAME"] = dvPlan[i]["GROUPNAME"].ToString();
 						// k counts every row added so far, so each new row goes at the end. The
 						// final order comes from the sort set after the loop.
 						dvQuery.Table.Rows.InsertAt(r,k);
@@ -489,7 +489,7 @@ namespace quaroLix.PM.Admin
 						k ++;
 						// A period code that does not move the date (a unit other than D, W, M or Y)
 						// gives its first date once.
-						if (GetPlanDate(iCount,dvStatus[i]["PERIODCODE"].ToString(),dtFirstDate.ToString()) == r["PLANDATE"].ToString())
+						if (GetPlanDate(iCount,dvPlan[i]["PERIODCODE"].ToString(),dtFirstDate.ToString()) == r["PLANDATE"].ToString())
 							break;
 					}
 				}
@@ -730,7 +730,7 @@ namespace quaroLix.PM.Admin
 				FileStream FileToUpload = new FileStream(mExportFileName,FileMode.Create);
 				// The file is written as UTF-16 and tab-separated even though it ends in .csv.
 				// This keeps non-ASCII resource names intact.
-				StreamWriter FileToRead = new StreamWriter(FileToUpload,System.Text.Encoding.Unicode);
+				StreamWriter FileToWrite = new StreamWriter(FileToUpload,System.Text.Encoding.Unicode);
 				string sTempLine;
 				sTempLine = "";
 		
@@ -740,7 +740,7 @@ namespace quaroLix.PM.Admin
 				{		
 					sTempLine += dgdQuery.Columns[j].HeaderText+"\t";
 				}
-				FileToRead.WriteLine(sTempLine);
+				FileToWrite.WriteLine(sTempLine);
 				for(int i = 0; i < dvQuery.Count; i ++)
 				{
 					sTempLine = "";
@@ -753,10 +753,10 @@ namespace quaroLix.PM.Admin
 						else
 							sTempLine = sTempLine + dvQuery[i][j].ToString()+"\t";	
 					}
-					FileToRead.WriteLine(sTempLine);
+					FileToWrite.WriteLine(sTempLine);
 				}
-				FileToRead.Flush();
-				FileToRead.Close();
+				FileToWrite.Flush();
+				FileToWrite.Close();
 				FileToUpload.Close();
 				lblStatus.Text = Query.GetMessageString("INF-00018");
 				// The browser is sent to the saved file. ReportPath must therefore lie under the

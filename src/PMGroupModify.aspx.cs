@@ -954,7 +954,7 @@ namespace quaroLix.PM.Admin
         private void btnSave_Click(object sender, System.EventArgs e)
         {
             string strSID;
-            string Version;
+            string strVerSID;
             string strSql;
             DataView oDataView;
             DataView oDataView1;
@@ -989,7 +989,7 @@ namespace quaroLix.PM.Admin
                     saSql.Add(oRec.GetInsertSql("MES_PM_ITEMGROUP"));
 
                     oRec = new xRec();
-                    oRec["PM_ITEMGROUP_Ver_SID"] = Version = oSysQuery.GetStoreProc(STORE_PROC.CI_GETSID);
+                    oRec["PM_ITEMGROUP_Ver_SID"] = strVerSID = oSysQuery.GetStoreProc(STORE_PROC.CI_GETSID);
                     oRec["PM_ITEMGROUP_SID"] = strSID;
                     oRec["ITEMGROUPNAME"] = ttbGroupName.Text.Trim();
                     oRec["VERSION"] = "1";
@@ -1001,7 +1001,7 @@ namespace quaroLix.PM.Admin
                     oRec["USERID"] = User.Identity.Name;
                     oRec["UPDATETIME"] = oSysQuery.GetStoreProc(STORE_PROC.CI_GETTIMESTAMP);
 
-                    ddlVer.SelectedItem.Value = Version;
+                    ddlVer.SelectedItem.Value = strVerSID;
 
                     saSql.Add(oRec.GetInsertSql("MES_PM_ITEMGROUP_VER"));
 
@@ -1010,7 +1010,7 @@ namespace quaroLix.PM.Admin
                     for (int i = 0; i < ltbAssignedItem.Items.Count; i++)
                     {
                         oRecItem["PM_ITEMGROUP_ITEM_SID"] = oSysQuery.GetStoreProc(STORE_PROC.CI_GETSID);
-                        oRecItem["PM_ITEMGROUP_VER_SID"] = Version;
+                        oRecItem["PM_ITEMGROUP_VER_SID"] = strVerSID;
                         oRecItem["PM_ITEM_SID"] = ltbAssignedItem.Items[i].Value;
                         oRecItem["USERID"] = User.Identity.Name;
                         oRecItem["UPDATETIME"] = oSysQuery.GetStoreProc(STORE_PROC.CI_GETTIMESTAMP);

@@ -135,10 +135,10 @@ namespace quaroLix.PM.Admin
 		{
 			try
 			{
-				string sSID,sTAG,sStoreProc;
+				string sSID,sTAG,sRecTime;
 				string[] sAryQuerySql=new string[2];
 				ArrayList alSql=new ArrayList();
-				sStoreProc=oSysQuery.GetStoreProc(STORE_PROC.STORE_PROC_CFG);
+				sRecTime=oSysQuery.GetStoreProc(STORE_PROC.STORE_PROC_CFG);
 				
 				// Items flagged active ("T") are refused before any delete SQL is built.
 				if( dvQuery[e.Item.DataSetIndex]["ACTIVEFLAG"].ToString()=="T") 
@@ -147,7 +147,7 @@ namespace quaroLix.PM.Admin
 				sSID=dvQuery[e.Item.DataSetIndex]["SID"].ToString();
 				sTAG=dvQuery[e.Item.DataSetIndex]["TAG"].ToString();
 				PmItemRec oPmItem=new  PmItemRec(sSID,oSysQuery);
-				alSql.AddRange(oPmItem.GetDeleteSqls(User.Identity.Name,sStoreProc));
+				alSql.AddRange(oPmItem.GetDeleteSqls(User.Identity.Name,sRecTime));
 				// If the item yields no delete statements, the method returns and the grid and
 				// view stay as they are.
 				if(alSql.Count==0) return;

@@ -391,40 +391,40 @@ namespace quaroLix.PM.Admin {
 				// returning null when no row matches.
 				if (dvQuery != null ) 
 					throw new Exception(oSysQuery.GetMessageString("ERR-00001",ttbItemName.Text));			
-				WipReference.DbInsert dvInsert = new WipReference.DbInsert("MES_PM_ITEM");
+				WipReference.DbInsert dbInsert = new WipReference.DbInsert("MES_PM_ITEM");
 				// The new key comes from the OID procedure and is kept in sSID so that
 				// btnSave_Click can store it in session once the insert has run.
 				sSID = oSysQuery.GetStoreProc(WipReference.STORE_PROC.OID_PROC);
-				dvInsert.Values("PM_ITEM_SID",sSID ) ;
-				dvInsert.Values("ITEMNAME", ttbItemName.Text);	
-				dvInsert.Values("SAMPLESIZE", ttbSampleSize.Text);	
-				dvInsert.Values("TARGET", ttbTarget.Text);
-				dvInsert.Values("UPSPEC", ttbUCL.Text);
-				dvInsert.Values("LOWSPEC", ttbLCL.Text);
-				dvInsert.Values("DATATYPE", this.ddlDataType.SelectedItem.Text);				
+				dbInsert.Values("PM_ITEM_SID",sSID ) ;
+				dbInsert.Values("ITEMNAME", ttbItemName.Text);	
+				dbInsert.Values("SAMPLESIZE", ttbSampleSize.Text);	
+				dbInsert.Values("TARGET", ttbTarget.Text);
+				dbInsert.Values("UPSPEC", ttbUCL.Text);
+				dbInsert.Values("LOWSPEC", ttbLCL.Text);
+				dbInsert.Values("DATATYPE", this.ddlDataType.SelectedItem.Text);				
 				if (this.rbtYes.Checked) 
-					dvInsert.Values("DCFLAG","T");
+					dbInsert.Values("DCFLAG","T");
 				else 
-					dvInsert.Values("DCFLAG","F");
+					dbInsert.Values("DCFLAG","F");
 				if (this.rbtEnable.Checked) 
 				{
-					dvInsert.Values("ACTIVEFLAG","T");
-					dvInsert.Values("STATUS","Enable");					
+					dbInsert.Values("ACTIVEFLAG","T");
+					dbInsert.Values("STATUS","Enable");					
 				}			
 				else 		
 				{
-					dvInsert.Values("ACTIVEFLAG","F");
-					dvInsert.Values("STATUS","Disable");									
+					dbInsert.Values("ACTIVEFLAG","F");
+					dbInsert.Values("STATUS","Disable");									
 				}
-				dvInsert.Values("DESCR", ttbDescription.Text);	
-				dvInsert.Values("DISPLAYMSG", this.ttbDisplayMsg.Text);	
-				dvInsert.Values("USERID",User.Identity.Name);		
-				dvInsert.Values("UPDATETIME",oSysQuery.GetStoreProc(WipReference.STORE_PROC.NOW_PROC)); 			
+				dbInsert.Values("DESCR", ttbDescription.Text);	
+				dbInsert.Values("DISPLAYMSG", this.ttbDisplayMsg.Text);	
+				dbInsert.Values("USERID",User.Identity.Name);		
+				dbInsert.Values("UPDATETIME",oSysQuery.GetStoreProc(WipReference.STORE_PROC.NOW_PROC)); 			
 				// A new row starts at tag "1", and ttbTag is set to match so that a later update
 				// sends the same value.
-				dvInsert.Values("TAG","1"); 			
+				dbInsert.Values("TAG","1"); 			
 				this.ttbTag.Text = "1";
-				SqlLst.Add(dvInsert.GetSql());				
+				SqlLst.Add(dbInsert.GetSql());				
 			}
 			catch(Exception ex) 
 			{

@@ -236,7 +236,7 @@ namespace quaroLix.PM.Admin
 				ArrayList arrPara=new ArrayList();
 
 
-				string tagSp=oSysQuery.GetStoreProc(WipReference.STORE_PROC.PKCommon_GetNewGMTime);
+				string strRecTime=oSysQuery.GetStoreProc(WipReference.STORE_PROC.PKCommon_GetNewGMTime);
 				
 				// An active period (ACTIVEFLAG "T") cannot be deleted; it must be disabled and
 				// saved first.
@@ -248,7 +248,7 @@ namespace quaroLix.PM.Admin
 				
 				PmPeriodRec cRec = new PmPeriodRec( sSid, oSysQuery);
 				
-				arrPara.AddRange(cRec.GetDeleteSqls(User.Identity.Name, tagSp));
+				arrPara.AddRange(cRec.GetDeleteSqls(User.Identity.Name, strRecTime));
 								
 				if(arrPara.Count==0) return;
 				
@@ -371,7 +371,7 @@ namespace quaroLix.PM.Admin
 		{
 			try
 			{
-				string spName;
+				string sSid;
 
 				TextBox tbPeriodName=(TextBox)e.Item.Cells[4].Controls[1];
 
@@ -398,14 +398,13 @@ namespace quaroLix.PM.Admin
 				if (Convert.ToInt32(tbPeriodValue.Text) <= 0)
 					throw new Exception(oUI.GetFaceString("colPeriodValue")+oSysQuery.GetMessageString("ERR-00005"));
 					
-				// The value passed as PM_PERIOD_SID is the name returned by GetStoreProc, not a
-				// number read back from the database. The same value is also stored in the view's
-				// SID.
-				spName=oSysQuery.GetStoreProc(WipReference.STORE_PROC.PKSEQUENCE_NextSeq);
+				// The new key comes from GetStoreProc, and the same value is also stored in the
+				// view's SID.
+				sSid=oSysQuery.GetStoreProc(WipReference.STORE_PROC.PKSEQUENCE_NextSeq);
 
 				DbInsert oInsert=new DbInsert("MES_PM_PERIOD");
 
-				oInsert.Values("PM_PERIOD_SID",spName);									
+				oInsert.Values("PM_PERIOD_SID",sSid);									
 				oInsert.Values("PERIODNAME",tbPeriodName.Text);				
 				// PERIODCODE is the count followed by a one-letter unit, e.g. "3" + "M" gives
 				// "3M". The grid later splits it apart again by taking the last character as the
@@ -437,7 +436,7 @@ namespace quaroLix.PM.Admin
 				// The pending row is turned into a normal "U" row in place so the grid shows it
 				// without running the query again.
 				dvQuery[e.Item.DataSetIndex].BeginEdit();
-				dvQuery[e.Item.DataSetIndex]["SID"]=spName;
+				dvQuery[e.Item.DataSetIndex]["SID"]=sSid;
 				dvQuery[e.Item.DataSetIndex]["PERIODNAME"]=tbPeriodName.Text;
 				dvQuery[e.Item.DataSetIndex]["PERIODCODE"]=tbPeriodValue.Text.Trim()+ddlPeriodCode.SelectedItem.Value;
 				dvQuery[e.Item.DataSetIndex]["DESCR"]=tbDescription.Text;
@@ -476,7 +475,7 @@ namespace quaroLix.PM.Admin
 			try
 			{										
 				
-				string tagSp=oSysQuery.GetStoreProc(WipReference.STORE_PROC.PKCommon_GetNewGMTime);
+				string strRecTime=oSysQuery.GetStoreProc(WipReference.STORE_PROC.PKCommon_GetNewGMTime);
 				//修改時別讀新ID，直接讀Orig dv的欄位
 				string sSid=dvQuery[e.Item.DataSetIndex]["SID"].ToString();
 				string strTAG=dvQuery[e.Item.DataSetIndex]["TAG"].ToString();
@@ -518,7 +517,7 @@ namespace quaroLix.PM.Admin
 				}
 						
 				
-				arrPara.AddRange(cRec.GetUpdateSqls(User.Identity.Name, tagSp));
+				arrPara.AddRange(cRec.GetUpdateSqls(User.Identity.Name, strRecTime));
 
 				// GetUpdateSqls may return nothing, and in that case the method returns before the
 				// view row is changed.

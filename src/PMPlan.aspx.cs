@@ -639,11 +639,11 @@ namespace quaroLix.PM.Admin
 			Session["ResourceType"]=Resourcetype;
 		}
 
-		private void GetPlan(int SID)
+		private void GetPlan(int RowIndex)
 		{
 			sql=	" SELECT MES_PM_SETUP.PM_SETUP_SID,MES_PM_SETUP.PMTYPE,MES_PM_SETUP.PM_PERIOD_SID,MES_PM_SETUP.PM_ITEMGROUP_SID,MES_PM_SETUP.TOLERANCE,MES_PM_SETUP.PERIODRULE,MES_PM_SETUP.SEC_RIGHT_SID,MES_PM_SETUP.ALM_TYPE_SID,MES_PM_PERIOD.PERIODCODE ";
 			sql+=" FROM MES_PM_SETUP,MES_PM_PERIOD ";
-			sql+=" WHERE MES_PM_SETUP.PM_SETUP_SID='"+EscapeSql(this.dvQuery[SID]["PM_SETUP_SID"].ToString())+"' ";
+			sql+=" WHERE MES_PM_SETUP.PM_SETUP_SID='"+EscapeSql(this.dvQuery[RowIndex]["PM_SETUP_SID"].ToString())+"' ";
 			sql+=" AND MES_PM_SETUP.PM_PERIOD_SID = MES_PM_PERIOD.PM_PERIOD_SID ";
 			
 			dvSetup=Query.DoQuery(sql);
@@ -652,7 +652,7 @@ namespace quaroLix.PM.Admin
 			// The next plan date counts from the deleted plan's PLANDATE, or from now when
 			// PERIODRULE is "ACTUAL"; the window then spans TOLERANCE days each side, e.g. plan
 			// 2024/03/10 with tolerance 2 gives start 03/08 and due 03/12.
-			System.DateTime PlanDate=Convert.ToDateTime(GetPlanDate(dvSetup[0]["PERIODCODE"].ToString(),this.dvQuery[SID]["PLANDATE"].ToString(),dvSetup[0]["PERIODRULE"].ToString()));
+			System.DateTime PlanDate=Convert.ToDateTime(GetPlanDate(dvSetup[0]["PERIODCODE"].ToString(),this.dvQuery[RowIndex]["PLANDATE"].ToString(),dvSetup[0]["PERIODRULE"].ToString()));
 			System.DateTime StartDate=PlanDate.AddDays(-Tol);
 			System.DateTime DueDate=PlanDate.AddDays(Tol);
 
@@ -662,7 +662,7 @@ namespace quaroLix.PM.Admin
 			db2.Values("PM_SETUP_SID", dvSetup[0]["PM_SETUP_SID"].ToString());
 			db2.Values("PM_PERIOD_SID", dvSetup[0]["PM_PERIOD_SID"].ToString());
 			db2.Values("PM_ITEMGROUP_SID", dvSetup[0]["PM_ITEMGROUP_SID"].ToString());
-			// RESOURCETYPE, RESOURCESID and RESOURCENAME come from row 0, not row SID; every row
+			// RESOURCETYPE, RESOURCESID and RESOURCENAME come from row 0, not dvQuery[RowIndex]; every row
 			// shares them only because LoadData filters on one resource name and type.
 			db2.Values("RESOURCETYPE", this.dvQuery[0]["RESOURCETYPE"].ToString());
 			db2.Values("PMTYPE", dvSetup[0]["PMTYPE"].ToString());
@@ -718,11 +718,11 @@ namespace quaroLix.PM.Admin
 		}
 
 
-		private void GetPlanByExtendDay(int SID,int ExtendDay)
+		private void GetPlanByExtendDay(int RowIndex,int ExtendDay)
 		{
 			sql=	" SELECT MES_PM_SETUP.PM_SETUP_SID,MES_PM_SETUP.PMTYPE,MES_PM_SETUP.PM_PERIOD_SID,MES_PM_SETUP.PM_ITEMGROUP_SID,MES_PM_SETUP.TOLERANCE,MES_PM_SETUP.PERIODRULE,MES_PM_SETUP.ALM_TYPE_SID,MES_PM_SETUP.SEC_RIGHT_SID,MES_PM_PERIOD.PERIODCODE ";
 			sql+=" FROM MES_PM_SETUP,MES_PM_PERIOD ";
-			sql+=" WHERE MES_PM_SETUP.PM_SETUP_SID='"+EscapeSql(this.dvQuery[SID]["PM_SETUP_SID"].ToString())+"' ";
+			sql+=" WHERE MES_PM_SETUP.PM_SETUP_SID='"+EscapeSql(this.dvQuery[RowIndex]["PM_SETUP_SID"].ToString())+"' ";
 			sql+=" AND MES_PM_SETUP.PM_PERIOD_SID = MES_PM_PERIOD.PM_PERIOD_SID ";
 			
 			dvSetup=Query.DoQuery(sql);
@@ -733,7 +733,7 @@ namespace quaroLix.PM.Admin
 			// The new plan date is the old PLANDATE plus the given days, ignoring PERIODCODE and
 			// PERIODRULE; e.g. 2024/03/10 extended by 5 with tolerance 2 gives 03/15, start 03/13,
 			// due 03/17.
-			System.DateTime PlanDate=Convert.ToDateTime(this.dvQuery[SID]["PLANDATE"].ToString()).AddDays(ExtendDay);
+			System.DateTime PlanDate=Convert.ToDateTime(this.dvQuery[RowIndex]["PLANDATE"].ToString()).AddDays(ExtendDay);
 			System.DateTime StartDate=PlanDate.AddDays(-Tol);
 			System.DateTime DueDate=PlanDate.AddDays(Tol);
 
@@ -743,12 +743,12 @@ namespace quaroLix.PM.Admin
 			db2.Values("PM_SETUP_SID", dvSetup[0]["PM_SETUP_SID"].ToString());
 			db2.Values("PM_PERIOD_SID", dvSetup[0]["PM_PERIOD_SID"].ToString());
 			db2.Values("PM_ITEMGROUP_SID", dvSetup[0]["PM_ITEMGROUP_SID"].ToString());
-			// RESOURCETYPE comes from row 0 while the resource id and name come from row SID; the
+			// RESOURCETYPE comes from row 0 while the resource id and name come from dvQuery[RowIndex]; the
 			// query filters on one resource type, so row 0 holds the same type.
 			db2.Values("RESOURCETYPE", this.dvQuery[0]["RESOURCETYPE"].ToString());
 			db2.Values("PMTYPE", dvSetup[0]["PMTYPE"].ToString());
-			db2.Values("RESOURCESID", this.dvQuery[SID]["RESOURCESID"].ToString());
-			db2.Values("RESOURCENAME", this.dvQuery[SID]["RESOURCENAME"].ToString());
+			db2.Values("RESOURCESID", this.dvQuery[RowIndex]["RESOURCESID"].ToString());
+			db2.Values("RESOURCENAME", this.dvQuery[RowIndex]["RESOURCENAME"].ToString());
 			db2.Values("STARTDATE",string.Format("{0:yyyy\\/MM\\/dd 00:00:00}",StartDate));
 			db2.Values("PLANDATE",string.Format("{0:yyyy\\/MM\\/dd 00:00:00}",PlanDate));
 			db2.Values("TOLERANCE", dvSetup[0]["TOLERANCE"].ToString());
@@ -880,7 +880,7 @@ namespace quaroLix.PM.Admin
 
 				TableCell cell = (TableCell) ((Button) sender).Parent;
 				DataGridItem row = (DataGridItem) cell.Parent;
-				int SID=row.DataSetIndex;
+				int RowIndex=row.DataSetIndex;
 				string sqltemp,iSid;
 
 				
@@ -906,7 +906,7 @@ namespace quaroLix.PM.Admin
 
 				sqltemp=" SELECT A.*"+
 					" FROM MES_PM_ITEM A,MES_PM_ITEMGROUP_ITEM B,MES_PM_ITEMGROUP_VER C ,MES_PM_ITEMGROUP D"+
-					" WHERE D.PM_ITEMGROUP_SID = '"+EscapeSql(this.dvQuery[SID]["PM_ITEMGROUP_SID"].ToString())+"'" +
+					" WHERE D.PM_ITEMGROUP_SID = '"+EscapeSql(this.dvQuery[RowIndex]["PM_ITEMGROUP_SID"].ToString())+"'" +
 					" AND A.STATUS = 'Enable'"+
 					" AND B.PM_ITEM_SID = A.PM_ITEM_SID"+
 					" AND B.PM_ITEMGROUP_VER_SID = C.PM_ITEMGROUP_VER_SID"+
@@ -918,18 +918,18 @@ namespace quaroLix.PM.Admin
 				//寫入資料表 MES_PM_HIST
 				DbInsert db=new DbInsert("MES_PM_HIST");
 				db.Values("PM_HIST_SID", iSid);
-				db.Values("PM_SETUP_SID", this.dvQuery[SID]["PM_SETUP_SID"].ToString());
-				db.Values("PM_PERIOD_SID", this.dvQuery[SID]["PM_PERIOD_SID"].ToString());
-				db.Values("PM_ITEMGROUP_SID", this.dvQuery[SID]["PM_ITEMGROUP_SID"].ToString());
-				db.Values("RESOURCETYPE", this.dvQuery[SID]["RESOURCETYPE"].ToString());
-				db.Values("PMTYPE", this.dvQuery[SID]["PMTYPE"].ToString());
-				db.Values("RESOURCESID", this.dvQuery[SID]["RESOURCESID"].ToString());
-				db.Values("RESOURCENAME", this.dvQuery[SID]["RESOURCENAME"].ToString());
-				db.Values("PLANDATE", this.dvQuery[SID]["PLANDATE"].ToString());
+				db.Values("PM_SETUP_SID", this.dvQuery[RowIndex]["PM_SETUP_SID"].ToString());
+				db.Values("PM_PERIOD_SID", this.dvQuery[RowIndex]["PM_PERIOD_SID"].ToString());
+				db.Values("PM_ITEMGROUP_SID", this.dvQuery[RowIndex]["PM_ITEMGROUP_SID"].ToString());
+				db.Values("RESOURCETYPE", this.dvQuery[RowIndex]["RESOURCETYPE"].ToString());
+				db.Values("PMTYPE", this.dvQuery[RowIndex]["PMTYPE"].ToString());
+				db.Values("RESOURCESID", this.dvQuery[RowIndex]["RESOURCESID"].ToString());
+				db.Values("RESOURCENAME", this.dvQuery[RowIndex]["RESOURCENAME"].ToString());
+				db.Values("PLANDATE", this.dvQuery[RowIndex]["PLANDATE"].ToString());
 				db.Values("ACTUALDATE", Query.GetStoreProc(WipReference.STORE_PROC.GetSysDate));
-				db.Values("TOLERANCE", this.dvQuery[SID]["TOLERANCE"].ToString());
+				db.Values("TOLERANCE", this.dvQuery[RowIndex]["TOLERANCE"].ToString());
 				db.Values("PMSTATUS","EXTEND");
-				db.Values("ALM_TYPE_SID", this.dvQuery[SID]["ALM_TYPE_SID"].ToString());
+				db.Values("ALM_TYPE_SID", this.dvQuery[RowIndex]["ALM_TYPE_SID"].ToString());
 				db.Values("USERID",User.Identity.Name);
 				db.Values("UPDATETIME", Query.GetStoreProc(WipReference.STORE_PROC.GetSysDate));
 				db.Values("TAG", "1");
@@ -938,10 +938,10 @@ namespace quaroLix.PM.Admin
 				SaveList.Add(db.GetSql());
 
 				int ExDay=Convert.ToInt16(hfdExtendDay.Value);
-				GetPlanByExtendDay(SID,ExDay);	
+				GetPlanByExtendDay(RowIndex,ExDay);	
 
 				//刪除 Plan
-				SaveList.Add("DELETE FROM MES_PM_PLAN WHERE PM_PLAN_SID ='"+EscapeSql(this.dvQuery[SID]["PM_PLAN_SID"].ToString())+"'");
+				SaveList.Add("DELETE FROM MES_PM_PLAN WHERE PM_PLAN_SID ='"+EscapeSql(this.dvQuery[RowIndex]["PM_PLAN_SID"].ToString())+"'");
 
 				//寫入資料表 MES_PM_HIST_DETAIL
 				if(dvItem!=null)

@@ -70,9 +70,9 @@ namespace quaroLix.PM.Admin
 			{
 				// Returns an empty string when nothing is selected, which LoadData treats as no
 				// status filter.
-				string sfgstatus = "";
-				if (ddlStatus.SelectedItem != null) sfgstatus = ddlStatus.SelectedItem.Text;
-				return sfgstatus;
+				string sStatus = "";
+				if (ddlStatus.SelectedItem != null) sStatus = ddlStatus.SelectedItem.Text;
+				return sStatus;
 			}
 		}
 		#endregion
@@ -752,8 +752,8 @@ namespace quaroLix.PM.Admin
 					throw new Exception(Query.GetMessageString("ERR-00047",new string[]{ConfigurationSettings.AppSettings["ReportPath"]}));
 				}
 				
-				FileStream fileSaveStatus =	new FileStream (mExportFileName ,FileMode.Create);
-				mysw = new StreamWriter(fileSaveStatus,Encoding.Unicode);
+				FileStream fileStream =	new FileStream (mExportFileName ,FileMode.Create);
+				mysw = new StreamWriter(fileStream,Encoding.Unicode);
 				string toPrint;
 				// The header names the twelve fields in the order each line below writes them.
 				toPrint="";
@@ -785,7 +785,7 @@ namespace quaroLix.PM.Admin
 				}
 				mysw.Flush();
 				mysw.Close();
-				fileSaveStatus.Close();
+				fileStream.Close();
 				lblStatus.Text = Query.GetMessageString("INF-00018");
 				// The browser is redirected to the new file under ReportPath, so that folder must
 				// be served by the web application.

@@ -513,11 +513,11 @@ namespace quaroLix.PM.Admin
 			}
 		}
 
-		private void GetPlan(int SID)
+		private void GetPlan(int RowIndex)
 		{
 			sql = " SELECT MES_PM_SETUP.PM_SETUP_SID,MES_PM_SETUP.PMTYPE,MES_PM_SETUP.PM_PERIOD_SID,MES_PM_SETUP.PM_ITEMGROUP_SID,MES_PM_SETUP.TOLERANCE,MES_PM_SETUP.PERIODRULE,MES_PM_SETUP.ALM_TYPE_SID,MES_PM_SETUP.SEC_RIGHT_SID,MES_PM_PERIOD.PERIODCODE ";			
 			sql+= " FROM MES_PM_SETUP,MES_PM_PERIOD ";			
-			sql+= " WHERE MES_PM_SETUP.PM_SETUP_SID='" + Query.SqlValue(dv[SID]["PM_SETUP_SID"].ToString()) + "' ";
+			sql+= " WHERE MES_PM_SETUP.PM_SETUP_SID='" + Query.SqlValue(dv[RowIndex]["PM_SETUP_SID"].ToString()) + "' ";
 			sql+= " AND MES_PM_SETUP.PM_PERIOD_SID = MES_PM_PERIOD.PM_PERIOD_SID ";
 			dvSetup = oSysQuery.DoQuery(sql);
 
@@ -525,31 +525,31 @@ namespace quaroLix.PM.Admin
 			// STARTDATE is 3 days before PLANDATE and DUEDATE is 3 days after.
 			int Tolerance = Convert.ToInt32(dvSetup[0]["TOLERANCE"].ToString());
 			// The next date is counted from the old plan's date. This uses dv[idx] rather than
-			// dv[SID], which are the same row when called with idx.
+			// dv[RowIndex], which are the same row when called with idx.
 			DateTime dtPlanDate = Convert.ToDateTime(GetPlanDate (dvSetup[0]["PERIODCODE"].ToString(),dv[idx]["PLANDATE"].ToString(),dvSetup[0]["PERIODRULE"].ToString())) ;
 			DateTime dtStartDate = dtPlanDate.AddDays(-Tolerance) ;
 			DateTime dtDueDate = dtPlanDate.AddDays(Tolerance) ;
 
-			DbInsert dbArray = new DbInsert("MES_PM_PLAN");
-			dbArray.Values("PM_PLAN_SID",oSysQuery.GetStoreProc( STORE_PROC.STORE_SID ) );
-			dbArray.Values("PM_SETUP_SID",dvSetup[0]["PM_SETUP_SID"].ToString() );
-			dbArray.Values("PM_PERIOD_SID",dvSetup[0]["PM_PERIOD_SID"].ToString() );
-			dbArray.Values("PM_ITEMGROUP_SID",dvSetup[0]["PM_ITEMGROUP_SID"].ToString() );
-			dbArray.Values("RESOURCETYPE",dv[idx]["RESOURCETYPE"].ToString() );
-            dbArray.Values("PMTYPE",dvSetup[0]["PMTYPE"].ToString() );
-			dbArray.Values("RESOURCESID",dv[idx]["RESOURCESID"].ToString() );
-			dbArray.Values("RESOURCENAME",dv[idx]["RESOURCENAME"].ToString() );
-			dbArray.Values("STARTDATE", dtStartDate.ToString ("yyyy/MM/dd 00:00:00"));
-			dbArray.Values("PLANDATE", dtPlanDate.ToString ("yyyy/MM/dd 00:00:00"));
-			dbArray.Values("TOLERANCE",dvSetup[0]["TOLERANCE"].ToString() );
-			dbArray.Values("DUEDATE",dtDueDate.ToString ("yyyy/MM/dd 00:00:00"));
-			dbArray.Values("SENDMAIL","N");
-			dbArray.Values("ALM_TYPE_SID",dvSetup[0]["ALM_TYPE_SID"].ToString() );
-			dbArray.Values("USERID",User.Identity.Name);
-			dbArray.Values("UPDATETIME",oSysQuery.GetStoreProc( STORE_PROC.STORE_TIME ));
-			dbArray.Values("TAG","1");
-			dbArray.Values("SEC_RIGHT_SID",dvSetup[0]["SEC_RIGHT_SID"].ToString());
-			SaveList.Add(dbArray.GetSql());
+			DbInsert dbPlan = new DbInsert("MES_PM_PLAN");
+			dbPlan.Values("PM_PLAN_SID",oSysQuery.GetStoreProc( STORE_PROC.STORE_SID ) );
+			dbPlan.Values("PM_SETUP_SID",dvSetup[0]["PM_SETUP_SID"].ToString() );
+			dbPlan.Values("PM_PERIOD_SID",dvSetup[0]["PM_PERIOD_SID"].ToString() );
+			dbPlan.Values("PM_ITEMGROUP_SID",dvSetup[0]["PM_ITEMGROUP_SID"].ToString() );
+			dbPlan.Values("RESOURCETYPE",dv[idx]["RESOURCETYPE"].ToString() );
+            dbPlan.Values("PMTYPE",dvSetup[0]["PMTYPE"].ToString() );
+			dbPlan.Values("RESOURCESID",dv[idx]["RESOURCESID"].ToString() );
+			dbPlan.Values("RESOURCENAME",dv[idx]["RESOURCENAME"].ToString() );
+			dbPlan.Values("STARTDATE", dtStartDate.ToString ("yyyy/MM/dd 00:00:00"));
+			dbPlan.Values("PLANDATE", dtPlanDate.ToString ("yyyy/MM/dd 00:00:00"));
+			dbPlan.Values("TOLERANCE",dvSetup[0]["TOLERANCE"].ToString() );
+			dbPlan.Values("DUEDATE",dtDueDate.ToString ("yyyy/MM/dd 00:00:00"));
+			dbPlan.Values("SENDMAIL","N");
+			dbPlan.Values("ALM_TYPE_SID",dvSetup[0]["ALM_TYPE_SID"].ToString() );
+			dbPlan.Values("USERID",User.Identity.Name);
+			dbPlan.Values("UPDATETIME",oSysQuery.GetStoreProc( STORE_PROC.STORE_TIME ));
+			dbPlan.Values("TAG","1");
+			dbPlan.Values("SEC_RIGHT_SID",dvSetup[0]["SEC_RIGHT_SID"].ToString());
+			SaveList.Add(dbPlan.GetSql());
 		}
 
 		/// <summary>

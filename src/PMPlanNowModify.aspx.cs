@@ -237,13 +237,13 @@ namespace quaroLix.PM.Admin
 					string SQL="SELECT PMTOTALCOUNT FROM MES_PM_BASE "
 						+ "WHERE RESOURCEID = N'" + Query.SqlValue(dv[idx]["RESOURCESID"].ToString())
 						+ "'";
-					DataView updataManage=oSysQuery.DoQuery(SQL);
-					if (updataManage != null)
+					DataView dvPMTotalCount=oSysQuery.DoQuery(SQL);
+					if (dvPMTotalCount != null)
 					{
 						string m_sNow=oSysQuery.GetStoreProc(STORE_PROC.SP_sysDate);
 						// Only the first MES_PM_BASE row for the resource is read and updated by
 						// RESOURCEID.
-						Count=updataManage[0]["PMTOTALCOUNT"].ToString();
+						Count=dvPMTotalCount[0]["PMTOTALCOUNT"].ToString();
 						// An empty PMTOTALCOUNT is treated as "0" before it is incremented.
 						if (Count == "")  Count="0";
 						Count = Query.IncreaseTag(Count);
@@ -281,14 +281,14 @@ namespace quaroLix.PM.Admin
                     // lookups below.
                     string para_pResourceId = ttbResourceName.Text;
                     string curState = "";
-                    string oldState = "";
-                    DataRowView xmlTrx = null;
+                    string finishState = "";
+                    DataRowView drv = null;
                     
                     MesTransaction t = new MesTransaction(User.Identity.Name,null, para_pFunction, oSysQuery);
 
-                    paraDoSqls parameter0 = new paraDoSqls(sSaveData);
+                    paraDoSqls oDoSqls = new paraDoSqls(sSaveData);
                    
-                    t.Add(parameter0);
+                    t.Add(oDoSqls);
 
 
                     #region SpecialCheck
@@ -303,15 +303,15 @@ namespace quaroLix.PM.Admin
 					
                         
 						curState = oSysQuery.GetClassData("PM", "EQPPM");
-						oldState = oSysQuery.GetClassData("PM", "EQPFinishPM");
+						finishState = oSysQuery.GetClassData("PM", "EQPFinishPM");
 						if(oSysQuery.GetEqpInfo(para_pResourceId, "CURRENTSTATE", "SYS") == curState)
 						{
-							xmlTrx = oSysQuery.GetEqpTag(para_pResourceId);
-							paraChangeState parameter2 = new paraChangeState(para_pResourceId
-								, oldState, sysDate, xmlTrx, para_pResourceType, para_pResource
+							drv = oSysQuery.GetEqpTag(para_pResourceId);
+							paraChangeState oState = new paraChangeState(para_pResourceId
+								, finishState, sysDate, drv, para_pResourceType, para_pResource
 								, "", sysSid, para_pFunction);
 
-							t.Add(parameter2);
+							t.Add(oState);
 						}
                         break;
                         #endregion
@@ -319,28 +319,28 @@ namespace quaroLix.PM.Admin
                         #region TOOL
                         case "TOOL":
                         curState = oSysQuery.GetClassData("PM", "TOOLPM");
-                        oldState = oSysQuery.GetClassData("PM", "TOOLFinishPM");
+                        finishState = oSysQuery.GetClassData("PM", "TOOLFinishPM");
 						if(oSysQuery.GetToolInfo(para_pResourceId, "CURRENTSTATE", ATTRTYPE.SYS) == curState)
 						{
-							xmlTrx = oSysQuery.GetToolSysAttr(para_pResourceId)[0];
-							paraToolChangeState parameter3 = new paraToolChangeState(para_pResourceId, oldState
-									, sysDate, xmlTrx, para_pResourceType, para_pResource
+							drv = oSysQuery.GetToolSysAttr(para_pResourceId)[0];
+							paraToolChangeState oState = new paraToolChangeState(para_pResourceId, finishState
+									, sysDate, drv, para_pResourceType, para_pResource
 									, "", sysSid, para_pFunction);
-							t.Add(parameter3);
+							t.Add(oState);
 						}
                         break;
                         #endregion
                         #region CAR
                         case "CAR":
                         curState = oSysQuery.GetClassData("PM", "CARPM");
-                        oldState = oSysQuery.GetClassData("PM", "CARFinishPM");
+                        finishState = oSysQuery.GetClassData("PM", "CARFinishPM");
                         if (oSysQuery.GetCARInfo(para_pResourceId, "STATE", "SYS") == curState)
                         {
-                            xmlTrx = oSysQuery.GetCARTag(para_pResourceId);
-                            paraCMSChangeState parameter3 = new paraCMSChangeState(para_pResourceId, oldState
-                                    , sysDate, xmlTrx, para_pResourceType, para_pResource
+                            drv = oSysQuery.GetCARTag(para_pResourceId);
+                            paraCMSChangeState oState = new paraCMSChangeState(para_pResourceId, finishState
+                                    , sysDate, drv, para_pResourceType, para_pResource
                                     , "", sysSid, para_pFunction);
-                            t.Add(parameter3);
+                            t.Add(oState);
                         }
                         break;
                         #endregion
@@ -525,7 +525,7 @@ namespace quaroLix.PM.Admin
 				quaroLix.Resource.Display.SetErrMessage(ex.Message, lblStatus);
 			}
 		}
-		private void GetPlan(int SID)
+		private void GetPlan(int RowIndex)
 		{
 			
 			//Get Setup Data and Period Code
@@ -533,7 +533,7 @@ namespace quaroLix.PM.Admin
 			//Read PM Setup Data
 			sql = " SELECT MES_PM_SETUP.PM_SETUP_SID,MES_PM_SETUP.PMTYPE,MES_PM_SETUP.PM_PERIOD_SID,MES_PM_SETUP.PM_ITEMGROUP_SID,MES_PM_SETUP.TOLERANCE,MES_PM_SETUP.SEC_RIGHT_SID,MES_PM_SETUP.PERIODRULE,MES_PM_SETUP.ALM_TYPE_SID,MES_PM_PERIOD.PERIODCODE "
 				+ " FROM MES_PM_SETUP,MES_PM_PERIOD "
-				+ " WHERE MES_PM_SETUP.PM_SETUP_SID='" + Query.SqlValue(dv[SID]["PM_SETUP_SID"].ToString()) + "' "
+				+ " WHERE MES_PM_SETUP.PM_SETUP_SID='" + Query.SqlValue(dv[RowIndex]["PM_SETUP_SID"].ToString()) + "' "
 				+ " AND MES_PM_SETUP.PM_PERIOD_SID = MES_PM_PERIOD.PM_PERIOD_SID ";
 
 			dvSetup = oSysQuery.DoQuery(sql);

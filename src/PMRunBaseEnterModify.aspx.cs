@@ -188,11 +188,11 @@ namespace quaroLix.PM.Admin
                             if (dvItem[i]["DCFLAG"].ToString() == "T" && int.TryParse(dvItem[i]["SAMPLESIZE"].ToString(), out SampleSize))
                                 if (SampleSize > MaxSampleSize)
                                     MaxSampleSize = SampleSize;
-                        for (int int1 = 0; int1 < MaxSampleSize; int1++)
+                        for (int i = 0; i < MaxSampleSize; i++)
                         {
                             BoundColumn bc = new BoundColumn();
                             bc.HeaderStyle.Wrap = false;
-                            bc.HeaderText = oUI.GetFaceString("Measurement") + (int1 + 1);
+                            bc.HeaderText = oUI.GetFaceString("Measurement") + (i + 1);
                             dgdQuery.Columns.Add(bc);
                         }
                         // Sorting sets the row order that both the grid and BackData rely on.
@@ -226,7 +226,7 @@ namespace quaroLix.PM.Admin
             {
                 BackData();
 
-                string strDate = "";
+                string strFinishState = "";
                 string strClassName = "";
                 System.Data.DataRowView dr = dv[0];
                 // Copies RESOURCETAG into the Tag column of the row passed to the state-change
@@ -262,28 +262,28 @@ namespace quaroLix.PM.Admin
                 MesTransaction oTrx = new MesTransaction(User.Identity.Name, "", "PMRunBaseEnter", oSysQuery);
 
                 // Sets AccumulateCount back to "0" for this resource once the run is finished.
-                paraModifyPMAttribute aMa = new paraModifyPMAttribute(dv[0]["PMRESOURCE"].ToString(), Session["pRunBaseEnter_ResourceTypeName"].ToString(),
+                paraModifyPMAttribute oAttribute = new paraModifyPMAttribute(dv[0]["PMRESOURCE"].ToString(), Session["pRunBaseEnter_ResourceTypeName"].ToString(),
                 "AccumulateCount", "0", slDateTime, dr1, "", "", "", "", mRuleName);
-                oTrx.Add(aMa);
+                oTrx.Add(oAttribute);
                 switch (Session["pRunBaseEnter_ResourceTypeName"].ToString())
                 {
                     case "EQP":
                         strClassName = oSysQuery.GetClassData("PM", "EQPPM");
 
-                        strDate = oSysQuery.GetClassData("PM", "EQPFinishPM");
+                        strFinishState = oSysQuery.GetClassData("PM", "EQPFinishPM");
                         break;
                     case "TOOL":
                         strClassName = oSysQuery.GetClassData("PM", "TOOLPM");
-                        strDate = oSysQuery.GetClassData("PM", "TOOLFinishPM");
+                        strFinishState = oSysQuery.GetClassData("PM", "TOOLFinishPM");
                         break;
                     case "CAR":
                         strClassName = oSysQuery.GetClassData("PM", "CARPM");
-                        strDate = oSysQuery.GetClassData("PM", "CARFinishPM");
+                        strFinishState = oSysQuery.GetClassData("PM", "CARFinishPM");
                         break;
                 }
                 // Missing finish-PM state for this resource type, including a type other than EQP,
                 // TOOL or CAR: the save stops here with WRN-00084.
-                if (strDate == null || strDate == "")
+                if (strFinishState == null || strFinishState == "")
                     throw new Exception(oSysQuery.GetMessageString("WRN-00084"));
 
                 // The resource is moved to the finish state only when its current state equals the
@@ -294,22 +294,22 @@ namespace quaroLix.PM.Admin
                     case "EQP":
                         if (oSysQuery.GetEqpInfo(dv[0]["PMRESOURCE"].ToString(), "CURRENTSTATE", "SYS") == strClassName)
                         {
-                            paraChangeState Ea = new paraChangeState(dv[0]["PMRESOURCE"].ToString(), strDate, slDateTime, dr, "", "", "", "", mRuleName);
-                            oTrx.Add(Ea);
+                            paraChangeState oState = new paraChangeState(dv[0]["PMRESOURCE"].ToString(), strFinishState, slDateTime, dr, "", "", "", "", mRuleName);
+                            oTrx.Add(oState);
                         }
                         break;
                     case "CAR":
                         if (oSysQuery.GetCARInfo(dv[0]["PMRESOURCE"].ToString(), "STATE", "SYS") == strClassName)
                         {
-                            paraCMSChangeState Eb = new paraCMSChangeState(dv[0]["PMRESOURCE"].ToString(), strDate, slDateTime, dr, "", "", "", "", mRuleName);
-                            oTrx.Add(Eb);
+                            paraCMSChangeState oState = new paraCMSChangeState(dv[0]["PMRESOURCE"].ToString(), strFinishState, slDateTime, dr, "", "", "", "", mRuleName);
+                            oTrx.Add(oState);
                         }
                         break;
                     case "TOOL":
                         if (oSysQuery.GetToolInfo(dv[0]["PMRESOURCE"].ToString(), "CURRENTSTATE", ATTRTYPE.SYS) == strClassName)
                         {
-                            paraToolChangeState Ec = new paraToolChangeState(dv[0]["PMRESOURCE"].ToString(), strDate, slDateTime, dr, "", "", "", "", mRuleName);
-                            oTrx.Add(Ec);
+                            paraToolChangeState oState = new paraToolChangeState(dv[0]["PMRESOURCE"].ToString(), strFinishState, slDateTime, dr, "", "", "", "", mRuleName);
+                            oTrx.Add(oState);
                         }
                         break;
                 }
@@ -473,12 +473,12 @@ namespace quaroLix.PM.Admin
                     e.Item.ItemType == ListItemType.Item)
                 {
                     #region Add Control
-                    int iVar = 0;
+                    int iSampleSize = 0;
                     // Only data-collection items get text boxes, one per sample. Their remaining
                     // measurement cells are left empty.
                     if (dvItem[e.Item.DataSetIndex]["DcFlag"].ToString() == "T")
-                        iVar = Convert.ToInt32(dvItem[e.Item.DataSetIndex]["SampleSize"]);
-                    for (int i = 0; i < iVar; i++)
+                        iSampleSize = Convert.ToInt32(dvItem[e.Item.DataSetIndex]["SampleSize"]);
+                    for (int i = 0; i < iSampleSize; i++)
                     {
                         TextBox oBox = new TextBox();
                         oBox.Width = new Unit(90);
