@@ -41,8 +41,6 @@ namespace quaroLix.PM.Admin
 		{
 			try
 			{
-				Uri urlCheck = Request.Url; //for check session url
-				
 				// Users without rights to this function are sent to the application's default page
 				// in the top frame.
 				if (!Query.ChkSysUserRight(User.Identity.Name,_freName))
@@ -554,9 +552,6 @@ namespace quaroLix.PM.Admin
 		{
 			try 
 			{
-				int ind = dgdQuery.CurrentPageIndex;
-				int pgsize = dgdQuery.PageSize;
-
 				// DataSetIndex is the item's position in the view the grid was bound to, which may
 				// be sorted. The rows of the shown page are all taken before the writes, as a
 				// write to the sort column moves rows in the view.

@@ -47,7 +47,6 @@ namespace quaroLix.PM.Admin
 		{
 			try
 			{
-				System.Uri thisurl =Request.Url;
 				// Users without rights to this function are sent to the start page in the top
 				// frame, and the rest of the load is skipped.
 				if (!Query.ChkSysUserRight(User.Identity.Name,_freName))
@@ -592,8 +591,6 @@ namespace quaroLix.PM.Admin
 		{
 			try
 			{
-				int idgnCurrentPage = dgdQuery.CurrentPageIndex;
-				int	idgnPagesize	= dgdQuery.PageSize;
 				// DataSetIndex is the item's position in the view the grid was bound to, which may
 				// be sorted. The rows are all taken before the writes, as a write to the sort
 				// column moves rows in the view.

@@ -136,7 +136,6 @@ namespace quaroLix.PM.Admin
 			try
 			{
 				string sSID,sTAG,sRecTime;
-				string[] sAryQuerySql=new string[2];
 				ArrayList alSql=new ArrayList();
 				sRecTime=oSysQuery.GetStoreProc(STORE_PROC.STORE_PROC_CFG);
 				

@@ -116,7 +116,6 @@ namespace quaroLix.PM.Admin {
 			try 
 			{
 				CheckInputData();			
-				quaroLix.Data.quaroLixQuery query = new quaroLix.Data.quaroLixQuery(oSysQuery,Session["CultureInfo"]); 
 				if (Session["PMItemAction"].ToString() == "A")
 				{					
 					InsertSetup(SqlLst);

@@ -117,8 +117,6 @@ namespace quaroLix.PM.Admin
                 dvItem = oSysQuery.DoQuery(sqlDetail);
                 if(dvItem!=null) 
                 {
-                    int intRow = 0;
-                    string PMItemSID = dvItem[intRow]["PM_ITEM_SID"].ToString();
                     try
                     {
                         //動態加入欄位
