@@ -105,7 +105,7 @@ namespace quaroLix.PM.Admin
 			this.btnQuery.Click += new System.EventHandler(this.btnQuery_Click);
 			this.btnSave.Click += new System.EventHandler(this.btnSave_Click);
 			this.Load += new System.EventHandler(this.Page_Load);
-			this.Init += new System.EventHandler(this.PMBase_Init);
+			this.Init += new System.EventHandler(this.PMCountBase_Init);
 
 		}
 		#endregion
@@ -1009,7 +1009,7 @@ namespace quaroLix.PM.Admin
 			}
 		}
 
-		private void PMBase_Init(object sender, System.EventArgs e)
+		private void PMCountBase_Init(object sender, System.EventArgs e)
 		{
 			try
 			{
